@@ -1,0 +1,45 @@
+using Android.Content;
+using Android.Graphics.Drawables;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using System.ComponentModel;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace AdvisorMobile.Droid.CustomRenderers
+{
+    public class CustomFilterDocumentVaultRenderer : PageRenderer
+    {
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            // Both views are looked up in the activity layout, not in this page, on every property
+            // change.
+            TextView btnFilter = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.btnFilter) as TextView;
+            TextView btnFilterLabel = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.btnFilterLbl) as TextView;
+
+            // Only btnFilter is null-checked; btnFilterLabel is used as if it exists whenever
+            // btnFilter does.
+            if (btnFilter != null)
+            {
+                // Any document label in the filter settings turns the button into "Clear"; no
+                // settings or an empty list turn it into "Back" and disable it.
+                if (App.FilterSettings != null && App.FilterSettings.DocumentLabel.Count > 0)
+                {
+                    btnFilter.Enabled = true;
+                    // Copies the label's colour state list so the enabled button matches the
+                    // label.
+                    btnFilter.SetTextColor(btnFilterLabel.TextColors);
+                    btnFilterLabel.Text = "Clear";
+                }
+                else
+                {
+                    btnFilter.Enabled = false;
+                    btnFilterLabel.Text = "Back";
+                }
+            }
+        }
+    }
+}

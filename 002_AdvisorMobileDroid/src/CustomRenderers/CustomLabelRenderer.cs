@@ -1,0 +1,23 @@
+using AdvisorMobile;
+using AdvisorMobile.Droid.CustomRenderers;
+using Android.Graphics;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace AdvisorMobile.Droid.CustomRenderers
+{
+    public class CustomLabelRenderer : LabelRenderer
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.Label> e)
+        {
+            base.OnElementChanged(e);
+
+            // FontFamily must name an asset file without its extension, e.g. "Roboto" loads
+            // "Roboto.ttf"; the font is set only once, when the element is attached.
+            if (Element.FontFamily != null)
+            {
+                Control.Typeface = Typeface.CreateFromAsset(Forms.Context.Assets, Element.FontFamily + ".ttf");
+            }
+        }
+    }
+}
