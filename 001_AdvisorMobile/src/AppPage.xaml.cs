@@ -15,7 +15,6 @@ namespace AdvisorMobile
     /// <summary>
     /// App page.
     /// </summary>
-    [XamlFilePath("AppPage.xaml")]
     public partial class AppPage : MasterDetailPage
     {
         private NavigationMenuPage menu;

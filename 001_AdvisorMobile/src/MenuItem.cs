@@ -101,7 +101,7 @@ namespace AdvisorMobile
 			{
 				if (HasCount)
 				{
-					return Color.Red.ToString();
+					return Color.Red.ToHex();
 				}
 				else
 				{
