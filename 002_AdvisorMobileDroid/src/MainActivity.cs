@@ -275,7 +275,7 @@ namespace AdvisorMobile.Droid
         {
             // Only this exact class name (case ignored) is replaced; every other view inflates
             // normally.
-            if (name.Equals("android.support.v7.view.menu.ActionMenuItemView", StringComparison.OrdinalIgnoreCase))
+            if (name.Equals("androidx.appcompat.view.menu.ActionMenuItemView", StringComparison.OrdinalIgnoreCase))
             {
                 var view = CreateCustomToolbarItem(name, context, attrs);
                 if (view != null)
@@ -289,7 +289,7 @@ namespace AdvisorMobile.Droid
 
         public override AView OnCreateView(AView parent, string name, Context context, IAttributeSet attrs)
         {
-            if (name.Equals("android.support.v7.view.menu.ActionMenuItemView", StringComparison.OrdinalIgnoreCase))
+            if (name.Equals("androidx.appcompat.view.menu.ActionMenuItemView", StringComparison.OrdinalIgnoreCase))
             {
                 var view = CreateCustomToolbarItem(name, context, attrs);
                 if (view != null)

@@ -3,9 +3,294 @@
 namespace AdvisorMobile.Droid {
     
     
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "1.0.0.0")]
     public partial class Resource {
         
+        static Resource() {
+            global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+        
+        public partial class Boolean {
+            
+            // aapt resource value: 2130968576
+            public const int isTablet = 2130968576;
+            
+            static Boolean() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Boolean() {
+            }
+        }
+        
+        public partial class Drawable {
+            
+            // aapt resource value: 2131165184
+            public const int icon = 2131165184;
+            
+            static Drawable() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Drawable() {
+            }
+        }
+        
+        public partial class Id {
+            
+            // aapt resource value: 2131230720
+            public const int advisorWebView = 2131230720;
+            
+            // aapt resource value: 2131230721
+            public const int btnFilter = 2131230721;
+            
+            // aapt resource value: 2131230722
+            public const int btnFilterLbl = 2131230722;
+            
+            // aapt resource value: 2131230723
+            public const int cancel_button = 2131230723;
+            
+            // aapt resource value: 2131230724
+            public const int fingerprint_container = 2131230724;
+            
+            // aapt resource value: 2131230725
+            public const int fingerprint_icon = 2131230725;
+            
+            // aapt resource value: 2131230726
+            public const int fingerprint_status = 2131230726;
+            
+            // aapt resource value: 2131230727
+            public const int intent_settings_button = 2131230727;
+            
+            // aapt resource value: 2131230728
+            public const int toolbar = 2131230728;
+            
+            // aapt resource value: 2131230729
+            public const int tv_apply_btn = 2131230729;
+            
+            // aapt resource value: 2131230730
+            public const int tv_back_btn = 2131230730;
+            
+            // aapt resource value: 2131230731
+            public const int tv_filter_btn = 2131230731;
+            
+            // aapt resource value: 2131230732
+            public const int webviewone = 2131230732;
+            
+            static Id() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Id() {
+            }
+        }
+        
+        public partial class Layout {
+            
+            // aapt resource value: 2131427328
+            public const int activity_reconnect = 2131427328;
+            
+            // aapt resource value: 2131427329
+            public const int fingerprint_dialog_container = 2131427329;
+            
+            // aapt resource value: 2131427330
+            public const int forms_tablayout = 2131427330;
+            
+            // aapt resource value: 2131427331
+            public const int forms_toolbar = 2131427331;
+            
+            // aapt resource value: 2131427332
+            public const int Main = 2131427332;
+            
+            static Layout() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Layout() {
+            }
+        }
+        
+        public partial class String {
+            
+            // aapt resource value: 2131689472
+            public const int cancel = 2131689472;
+            
+            // aapt resource value: 2131689473
+            public const int sign_in = 2131689473;
+            
+            static String() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private String() {
+            }
+        }
+        
+        public partial class Style {
+            
+            // aapt resource value: 2131755008
+            public const int FingerprintDialogTheme = 2131755008;
+            
+            // aapt resource value: 2131755009
+            public const int MyTheme = 2131755009;
+            
+            static Style() {
+                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Style() {
+            }
+        }
+        
         public partial class Styleable {
+            
+            public static int[] ActionBar;
+            
+            public static int[] ActionBarLayout;
+            
+            public static int[] ActionMenuItemView;
+            
+            public static int[] ActionMenuView;
+            
+            public static int[] ActionMode;
+            
+            public static int[] ActivityChooserView;
+            
+            public static int[] AlertDialog;
+            
+            public static int[] AnimatedStateListDrawableCompat;
+            
+            public static int[] AnimatedStateListDrawableItem;
+            
+            public static int[] AnimatedStateListDrawableTransition;
+            
+            public static int[] AppBarLayout;
+            
+            public static int[] AppBarLayoutStates;
+            
+            public static int[] AppBarLayout_Layout;
+            
+            public static int[] AppCompatImageView;
+            
+            public static int[] AppCompatSeekBar;
+            
+            public static int[] AppCompatTextHelper;
+            
+            public static int[] AppCompatTextView;
+            
+            public static int[] AppCompatTheme;
+            
+            public static int[] BottomAppBar;
+            
+            public static int[] BottomNavigationView;
+            
+            public static int[] BottomSheetBehavior_Layout;
+            
+            public static int[] ButtonBarLayout;
+            
+            public static int[] CardView;
+            
+            public static int[] Chip;
+            
+            public static int[] ChipGroup;
+            
+            public static int[] CollapsingToolbarLayout;
+            
+            public static int[] CollapsingToolbarLayout_Layout;
+            
+            public static int[] ColorStateListItem;
+            
+            public static int[] CompoundButton;
+            
+            public static int[] CoordinatorLayout;
+            
+            public static int[] CoordinatorLayout_Layout;
+            
+            public static int[] DesignTheme;
+            
+            public static int[] DrawerArrowToggle;
+            
+            public static int[] FloatingActionButton;
+            
+            public static int[] FloatingActionButton_Behavior_Layout;
+            
+            public static int[] FlowLayout;
+            
+            public static int[] FontFamily;
+            
+            public static int[] FontFamilyFont;
+            
+            public static int[] ForegroundLinearLayout;
+            
+            public static int[] GradientColor;
+            
+            public static int[] GradientColorItem;
+            
+            public static int[] LinearLayoutCompat;
+            
+            public static int[] LinearLayoutCompat_Layout;
+            
+            public static int[] ListPopupWindow;
+            
+            public static int[] MaterialButton;
+            
+            public static int[] MaterialCardView;
+            
+            public static int[] MaterialComponentsTheme;
+            
+            public static int[] MediaRouteButton;
+            
+            public static int[] MenuGroup;
+            
+            public static int[] MenuItem;
+            
+            public static int[] MenuView;
+            
+            public static int[] NavigationView;
+            
+            public static int[] PopupWindow;
+            
+            public static int[] PopupWindowBackgroundState;
+            
+            public static int[] RecycleListView;
+            
+            public static int[] RecyclerView;
+            
+            public static int[] ScrimInsetsFrameLayout;
+            
+            public static int[] ScrollingViewBehavior_Layout;
+            
+            public static int[] SearchView;
+            
+            public static int[] Snackbar;
+            
+            public static int[] SnackbarLayout;
+            
+            public static int[] Spinner;
+            
+            public static int[] StateListDrawable;
+            
+            public static int[] StateListDrawableItem;
+            
+            public static int[] SwitchCompat;
+            
+            public static int[] TabItem;
+            
+            public static int[] TabLayout;
+            
+            public static int[] TextAppearance;
+            
+            public static int[] TextInputLayout;
+            
+            public static int[] ThemeEnforcement;
+            
+            public static int[] Toolbar;
+            
+            public static int[] View;
+            
+            public static int[] ViewBackgroundHelper;
+            
+            public static int[] ViewStubCompat;
             
             static Styleable() {
                 ActionBar = new int[] {

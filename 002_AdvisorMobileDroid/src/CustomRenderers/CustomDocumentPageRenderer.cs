@@ -1,6 +1,8 @@
 using Xamarin.Forms.Platform.Android;
 using System.ComponentModel;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(AdvisorMobile.DocumentsPage), typeof(AdvisorMobile.Droid.CustomRenderers.CustomDocumentPageRenderer))]
+
 namespace AdvisorMobile.Droid.CustomRenderers
 {
     public class CustomDocumentPageRenderer : PageRenderer

@@ -7,6 +7,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(AdvisorMobile.FilterDocumentVault), typeof(AdvisorMobile.Droid.CustomRenderers.CustomFilterDocumentVaultRenderer))]
+
 namespace AdvisorMobile.Droid.CustomRenderers
 {
     public class CustomFilterDocumentVaultRenderer : PageRenderer

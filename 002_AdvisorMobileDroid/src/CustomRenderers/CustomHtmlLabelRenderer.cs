@@ -5,6 +5,8 @@ using System.ComponentModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(AdvisorMobile.Classes.HtmlLabel), typeof(AdvisorMobile.Droid.CustomRenderers.CustomHtmlLabelRenderer))]
+
 namespace AdvisorMobile.Droid.CustomRenderers
 {
     public class CustomHtmlLabelRenderer : LabelRenderer

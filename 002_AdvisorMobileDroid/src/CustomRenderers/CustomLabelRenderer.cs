@@ -4,6 +4,8 @@ using Android.Graphics;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Label), typeof(AdvisorMobile.Droid.CustomRenderers.CustomLabelRenderer))]
+
 namespace AdvisorMobile.Droid.CustomRenderers
 {
     public class CustomLabelRenderer : LabelRenderer

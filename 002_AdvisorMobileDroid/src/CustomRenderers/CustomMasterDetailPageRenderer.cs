@@ -9,11 +9,14 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(AdvisorMobile.AppPage), typeof(AdvisorMobile.Droid.CustomRenderers.CustomMasterDetailPageRenderer))]
+
 namespace AdvisorMobile.Droid.CustomRenderers
 {
     using Color = Android.Graphics.Color;
     using Drawable = Android.Graphics.Drawables.Drawable;
     using Typeface = Android.Graphics.Typeface;
+    using ImageButton = Android.Widget.ImageButton;
     using FormsAppCompat = Xamarin.Forms.Platform.Android.AppCompat;
 
     public class CustomMasterDetailPageRenderer : FormsAppCompat.MasterDetailPageRenderer

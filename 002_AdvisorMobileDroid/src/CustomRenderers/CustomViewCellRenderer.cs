@@ -6,6 +6,8 @@ using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 using AView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ViewCell), typeof(AdvisorMobile.Droid.CustomRenderers.CustomViewCellRenderer))]
+
 namespace AdvisorMobile.Droid.CustomRenderers
 {
     public class CustomViewCellRenderer : ViewCellRenderer

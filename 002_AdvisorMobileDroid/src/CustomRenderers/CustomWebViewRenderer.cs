@@ -17,6 +17,8 @@ using Java.Interop;
 using Android.Graphics;
 using Android.Views;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(AdvisorMobile.Views.CustomWebView), typeof(AdvisorMobile.Droid.CustomRenderers.CustomWebViewRenderer))]
+
 namespace AdvisorMobile.Droid.CustomRenderers
 {/// <summary>
 /// Custom webview renderer for android
