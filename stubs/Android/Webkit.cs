@@ -128,7 +128,7 @@ namespace Android.Webkit
             interfaces[name] = obj;
             var methods = obj.GetType().GetMethods().Select(m => m.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name).Where(n => n != null);
             var script = $"window[{JsonSerializer.Serialize(name)}] = {{" + string.Join(",", methods.Select(m =>
-                $"{JsonSerializer.Serialize(m)}: function (a) {{ __standInBridge({JsonSerializer.Serialize(name)}, {JsonSerializer.Serialize(m)}, a == null ? null : String(a)); }}")) + "};";
+                $"{JsonSerializer.Serialize(m)}: function (a) {{ __standInBridge(JSON.stringify({{ type: 'standIn', name: '', seq: 0, isTrivial: true, args: [{JsonSerializer.Serialize(name)}, {JsonSerializer.Serialize(m)}, a == null ? null : String(a)] }})); }}")) + "};";
             Enqueue(async p =>
             {
                 await p.EvaluateExpressionOnNewDocumentAsync(script);
@@ -188,7 +188,7 @@ namespace Android.Webkit
         /// <summary>
         /// What the page shows: its url, its text, and its inputs, buttons and links, numbered.
         /// </summary>
-        public JsonElement Snapshot() => Run(p => p.EvaluateFunctionAsync<JsonElement>(@"() => {
+        public JsonElement Snapshot() => JsonDocument.Parse(Run(p => Evaluate(p, @"(() => {
             const items = [];
             document.querySelectorAll('input, button, a[href], select, textarea').forEach(e => {
                 if (e.type === 'hidden' || !(e.offsetWidth || e.offsetHeight || e.getClientRects().length)) { return; }
@@ -198,22 +198,21 @@ namespace Android.Webkit
                     text: (e.tagName === 'INPUT' ? (label ? label.innerText : e.name) : e.innerText).trim(), href: e.getAttribute('href') || '' });
             });
             return { url: location.href, text: document.body ? document.body.innerText : '', items: items };
-        }"));
+        })()"))).RootElement;
 
         /// <summary>
         /// A touch on the numbered element of the last snapshot.
         /// </summary>
-        public void Tap(int item) => Run(p => p.EvaluateFunctionAsync<bool>("n => { const e = document.querySelector(`[data-standin='${n}']`); if (e) { e.click(); } return !!e; }", item));
+        public void Tap(int item) => Run(p => Evaluate(p, $"document.querySelector(`[data-standin='{item}']`).click()"));
 
         /// <summary>
         /// Types the text into the numbered input of the last snapshot.
         /// </summary>
-        public void Type(int item, string text) => Run(p => p.EvaluateFunctionAsync<bool>(@"(n, t) => {
-            const e = document.querySelector(`[data-standin='${n}']`);
-            if (!e) { return false; }
-            e.focus(); e.value = t;
-            e.dispatchEvent(new Event('input', { bubbles: true })); e.dispatchEvent(new Event('change', { bubbles: true }));
-            return true; }", item, text));
+        public void Type(int item, string text) => Run(p => Evaluate(p, $@"(() => {{
+            const e = document.querySelector(`[data-standin='{item}']`);
+            e.focus(); e.value = {JsonSerializer.Serialize(text)};
+            e.dispatchEvent(new Event('input', {{ bubbles: true }})); e.dispatchEvent(new Event('change', {{ bubbles: true }}));
+        }})()"));
 
         T Run<T>(Func<IPage, Task<T>> action)
         {
@@ -222,17 +221,15 @@ namespace Android.Webkit
             return result;
         }
 
+        /// <summary>
+        /// Evaluates in the document the tab shows now, even while a navigation waits, as a
+        /// device's web view does; the result is JSON text, "null" for nothing or a failure.
+        /// </summary>
         static async Task<string> Evaluate(IPage page, string script)
         {
-            try
-            {
-                return await page.EvaluateExpressionAsync<string>(
-                    $"(() => {{ const r = (0, eval)({JsonSerializer.Serialize(script)}); return r === undefined ? 'null' : JSON.stringify(r); }})()") ?? "null";
-            }
-            catch (PuppeteerException)
-            {
-                return "null";
-            }
+            var expression = $"(() => {{ const r = (0, eval)({JsonSerializer.Serialize(script)}); return r === undefined ? 'null' : JSON.stringify(r); }})()";
+            var response = await page.Client.SendAsync<JsonElement>("Runtime.evaluate", new { expression, returnByValue = true });
+            return response.GetProperty("result").TryGetProperty("value", out var value) && value.ValueKind == JsonValueKind.String ? value.GetString() : "null";
         }
 
         /// <summary>
@@ -266,29 +263,19 @@ namespace Android.Webkit
         {
             var tab = await (await Browser()).NewPageAsync();
             await tab.SetViewportAsync(new ViewPortOptions { Width = 392, Height = 794 });
-            await tab.ExposeFunctionAsync<string, string, string, object>("__standInBridge", (name, method, argument) =>
+            await tab.Client.SendAsync("Runtime.addBinding", new { name = "__standInBridge" });
+            await tab.Client.SendAsync("Runtime.addBinding", new { name = "__standInNavigate" });
+            tab.Client.MessageReceived += (sender, e) =>
             {
-                if (interfaces.TryGetValue(name, out var target))
+                if (e.MessageID == "Runtime.bindingCalled")
                 {
-                    var call = target.GetType().GetMethods().FirstOrDefault(m => m.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name == method);
-                    MainThread.Post(() => call?.Invoke(target, new object[] { argument }));
+                    var payload = JsonDocument.Parse(e.MessageData.GetProperty("payload").GetString()).RootElement;
+                    Called(e.MessageData.GetProperty("name").GetString(), payload.GetProperty("args").EnumerateArray().Select(a => a.ValueKind == JsonValueKind.Null ? null : a.GetString()).ToArray());
                 }
-                return null;
-            });
+            };
             await tab.EvaluateExpressionOnNewDocumentAsync(@"document.addEventListener('click', e => {
                 const a = e.target.closest && e.target.closest('a[href]');
-                if (a && !/^(https?|javascript):/i.test(a.href)) { e.preventDefault(); __standInNavigate(a.href); } }, true);");
-            await tab.ExposeFunctionAsync<string, object>("__standInNavigate", url =>
-            {
-                MainThread.Post(() =>
-                {
-                    if (!client.ShouldOverrideUrlLoading(this, url))
-                    {
-                        LoadUrl(url);
-                    }
-                });
-                return null;
-            });
+                if (a && !/^(https?|javascript):/i.test(a.href)) { e.preventDefault(); __standInNavigate(JSON.stringify({ type: 'standIn', name: '', seq: 0, isTrivial: true, args: [a.href] })); } }, true);");
             await tab.SetRequestInterceptionAsync(true);
             tab.Request += (sender, e) => _ = Intercept(tab, e.Request);
             tab.FrameNavigated += (sender, e) =>
@@ -315,6 +302,30 @@ namespace Android.Webkit
             return tab;
         }
 
+        /// <summary>
+        /// The page called a JavaScript interface's method, or tapped a link to another app; both
+        /// run on the main thread, in the order the page made them.
+        /// </summary>
+        void Called(string binding, string[] call)
+        {
+            if (binding == "__standInNavigate")
+            {
+                MainThread.Post(() =>
+                {
+                    if (!client.ShouldOverrideUrlLoading(this, call[0]))
+                    {
+                        LoadUrl(call[0]);
+                    }
+                });
+                return;
+            }
+            if (interfaces.TryGetValue(call[0], out var target))
+            {
+                var method = target.GetType().GetMethods().First(m => m.GetCustomAttribute<Java.Interop.ExportAttribute>()?.Name == call[1]);
+                MainThread.Post(() => method.Invoke(target, new object[] { call[2] }));
+            }
+        }
+
         void Navigated()
         {
             if (navigating)
@@ -325,9 +336,7 @@ namespace Android.Webkit
         }
 
         /// <summary>
-        /// A main-frame navigation that the page starts asks ShouldOverrideUrlLoading first, and
-        /// waits until the app has run the bridge calls the page made before it, as a device's
-        /// synchronous JavaScript interface would.
+        /// A main-frame navigation that the page starts asks ShouldOverrideUrlLoading first.
         /// </summary>
         async Task Intercept(IPage tab, IRequest request)
         {
@@ -338,22 +347,18 @@ namespace Android.Webkit
                     await request.ContinueAsync();
                     return;
                 }
-                if (!navigating)
-                {
-                    navigating = true;
-                    Interlocked.Increment(ref busy);
-                }
+                Navigated();
                 var fromLoadUrl = request.Url == loading;
                 loading = null;
                 if (!fromLoadUrl && request.Method == System.Net.Http.HttpMethod.Get && MainThread.Run(() => client.ShouldOverrideUrlLoading(this, request.Url)))
                 {
-                    Navigated();
                     await request.AbortAsync();
                     return;
                 }
-                if (!fromLoadUrl)
+                if (!navigating)
                 {
-                    await Task.Run(() => Phone.Settle(150, 5000));
+                    navigating = true;
+                    Interlocked.Increment(ref busy);
                 }
                 await request.ContinueAsync();
             }

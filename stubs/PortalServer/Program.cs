@@ -336,7 +336,7 @@ class Portal
           $('#touchIdCheckbox').change(function () { call(this.checked ? 'invokeTouchIdEnrollAction' : 'invokeTouchIdUnenrollAction'); });
           $('#UserLogin_LoginButton').click(function () {
             call('invokeLoginClickAction', JSON.stringify({ username: $('#UserLogin_UserName').val(), portalCode: $('#PortalCode').val() }));
-            $('#loginForm').submit();
+            setTimeout(function () { $('#loginForm').submit(); }, 250);
           });
         </script>
         """;

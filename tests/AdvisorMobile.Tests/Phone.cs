@@ -93,7 +93,7 @@ namespace AdvisorMobile.Tests
 
         protected static Screen SignIn(string user, string password, params string[] ticks)
         {
-            var screen = WaitFor("[5] Login");
+            var screen = WaitFor("] Login");
             screen.Type("User name", user);
             screen.Type("Password", password);
             screen.Type("Portal code", "ACME");
