@@ -41,12 +41,6 @@ namespace AdvisorMobile.Droid {
             // aapt resource value: 2131230720
             public const int advisorWebView = 2131230720;
             
-            // aapt resource value: 2131230721
-            public const int btnFilter = 2131230721;
-            
-            // aapt resource value: 2131230722
-            public const int btnFilterLbl = 2131230722;
-            
             // aapt resource value: 2131230723
             public const int cancel_button = 2131230723;
             

@@ -91,6 +91,16 @@ namespace AdvisorMobile.Tests
             }
         }
 
+        /// <summary>
+        /// Opens the menu with the toolbar's menu button and taps the item.
+        /// </summary>
+        protected static Screen OpenFromMenu(string item, string shows)
+        {
+            MainThread.Run(FormsPlatform.TapMenuButton);
+            WaitFor("== menu ==").Tap(item);
+            return WaitFor(shows);
+        }
+
         protected static Screen SignIn(string user, string password, params string[] ticks)
         {
             var screen = WaitFor("] Login");

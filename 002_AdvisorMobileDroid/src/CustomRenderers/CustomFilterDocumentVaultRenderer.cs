@@ -19,8 +19,8 @@ namespace AdvisorMobile.Droid.CustomRenderers
 
             // Both views are looked up in the activity layout, not in this page, on every property
             // change.
-            TextView btnFilter = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.btnFilter) as TextView;
-            TextView btnFilterLabel = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.btnFilterLbl) as TextView;
+            TextView btnFilter = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.tv_apply_btn) as TextView;
+            TextView btnFilterLabel = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.tv_back_btn) as TextView;
 
             // Only btnFilter is null-checked; btnFilterLabel is used as if it exists whenever
             // btnFilter does.

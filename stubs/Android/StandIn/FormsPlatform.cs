@@ -22,6 +22,7 @@ namespace StandIn
         static Android.App.Activity activity;
         static Android.Widget.FrameLayout root;
         static Page visible;
+        static readonly System.Reflection.PropertyInfo PlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
 
         public static Application Application { get; private set; }
 
@@ -94,6 +95,10 @@ namespace StandIn
                 Collect(page, shown);
             }
             var set = new HashSet<Element>(shown);
+            foreach (var page in shown.OfType<Page>().Where(p => !p.IsPlatformEnabled))
+            {
+                PlatformEnabled.SetValue(page, true);
+            }
             foreach (var gone in renderers.Keys.Where(e => !set.Contains(e)).ToList())
             {
                 var renderer = renderers[gone];

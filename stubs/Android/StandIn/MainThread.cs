@@ -15,7 +15,7 @@ namespace StandIn
         static int pending;
 
         /// <summary>
-        /// Runs on the main thread after each turn that leaves the queue empty.
+        /// Runs on the main thread after each turn.
         /// </summary>
         internal static event Action TurnEnded;
 
@@ -81,10 +81,7 @@ namespace StandIn
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 Turn(action);
-                if (queue.Count == 0)
-                {
-                    Turn(() => TurnEnded?.Invoke());
-                }
+                Turn(() => TurnEnded?.Invoke());
                 Interlocked.Decrement(ref pending);
                 LastTurn = DateTime.Now;
             }

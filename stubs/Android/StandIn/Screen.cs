@@ -20,6 +20,8 @@ namespace StandIn
         readonly StringBuilder text = new StringBuilder();
         readonly List<(string Label, Action Tap, Action<string> Type)> items = new List<(string, Action, Action<string>)>();
         readonly List<(int At, Android.Webkit.WebView View)> webViews = new List<(int, Android.Webkit.WebView)>();
+        bool covered;
+        bool pageCovered;
 
         Screen()
         {
@@ -39,6 +41,7 @@ namespace StandIn
             var parts = screen.Text;
             screen.text.Clear();
             var at = 0;
+            screen.covered = screen.pageCovered;
             foreach (var (position, view) in screen.webViews)
             {
                 screen.text.Append(parts, at, position - at);
@@ -70,10 +73,17 @@ namespace StandIn
 
         public void Type(string label, string value) => Type(Find(label), value);
 
-        int Item(string label, Action tap, Action<string> type = null)
+        /// <summary>
+        /// Numbers a tappable item, unless a dialog or an action sheet covers it.
+        /// </summary>
+        string Item(string label, Action tap, Action<string> type = null)
         {
+            if (covered)
+            {
+                return "";
+            }
             items.Add((label, tap, type ?? (_ => tap())));
-            return items.Count - 1;
+            return $"[{items.Count - 1}] ";
         }
 
         void Line(string line) => text.AppendLine(line);
@@ -81,6 +91,8 @@ namespace StandIn
         void ReadNative()
         {
             var activity = Phone.Foreground;
+            var sheet = FormsPlatform.ActionSheet;
+            covered = pageCovered = sheet != null || Phone.Dialogs.Any(d => !(d is ProgressDialog));
             if (activity == null)
             {
                 Line("(the app is closed)");
@@ -98,16 +110,19 @@ namespace StandIn
                     ReadView(((Android.Views.ViewGroup)activity.Window.DecorView).GetChildAt(0));
                 }
             }
-            foreach (var dialog in Phone.Dialogs.ToList())
+            var dialogs = Phone.Dialogs.ToList();
+            for (var i = 0; i < dialogs.Count; i++)
             {
-                ReadDialog(dialog);
+                covered = sheet != null || dialogs.Skip(i + 1).Any(d => !(d is ProgressDialog));
+                ReadDialog(dialogs[i]);
             }
-            if (FormsPlatform.ActionSheet is var sheet && sheet != null)
+            covered = false;
+            if (sheet != null)
             {
                 Line("[action sheet] " + sheet.Title);
                 foreach (var choice in new[] { sheet.Destruction, sheet.Cancel }.Concat(sheet.Buttons).Where(b => b != null))
                 {
-                    Line($"  [{Item(choice, () => { FormsPlatform.ActionSheet = null; sheet.SetResult(choice); })}] {choice}");
+                    Line($"  {Item(choice, () => MainThread.Run(() => { FormsPlatform.ActionSheet = null; sheet.SetResult(choice); }))}{choice}");
                 }
             }
             for (; appsShown < Phone.OtherApps.Count; appsShown++)
@@ -125,7 +140,7 @@ namespace StandIn
                     break;
                 case AlertDialog alert:
                     Line($"[alert] {alert.Title}: {alert.Message}");
-                    Line($"  [{Item(alert.PositiveButton, () => MainThread.Run(alert.ClickPositive))}] {alert.PositiveButton}");
+                    Line($"  {Item(alert.PositiveButton, () => MainThread.Run(alert.ClickPositive))}{alert.PositiveButton}");
                     break;
                 default:
                     Line("[dialog] " + dialog.Title);
@@ -143,7 +158,7 @@ namespace StandIn
             switch (view)
             {
                 case Android.Widget.Button button:
-                    Line($"  [{Item(button.Text, () => MainThread.Run(() => button.PerformClick()))}] {button.Text}");
+                    Line($"  {Item(button.Text, () => MainThread.Run(() => button.PerformClick()))}{button.Text}");
                     break;
                 case Android.Widget.TextView textView when textView.Text != "":
                     Line("  " + textView.Text);
@@ -203,7 +218,7 @@ namespace StandIn
             foreach (var itemView in toolbar.Menu.Children.OfType<Android.Widget.TextView>())
             {
                 var label = Glyphs(itemView.Text, itemView.Typeface) + (itemView.Enabled ? "" : " (disabled)");
-                line.Append($"  [{Item(label, () => MainThread.Run(() => itemView.PerformClick()))}] {label}");
+                line.Append($"  {Item(label, () => MainThread.Run(() => itemView.PerformClick()))}{label}");
             }
             Line(line.ToString());
         }
@@ -256,8 +271,12 @@ namespace StandIn
                             var tap = group < 0 ? (Action)(() => list.NotifyRowTapped(index, cell)) : () => list.NotifyRowTapped(group, index, cell);
                             var row = Item("", () => MainThread.Run(tap));
                             var line = Flat(cell);
-                            items[row] = (line, items[row].Tap, items[row].Type);
-                            Line($"{indent}[{row}] {line}");
+                            if (row != "")
+                            {
+                                var number = int.Parse(row.Trim(' ', '[', ']'));
+                                items[number] = (line, items[number].Tap, items[number].Type);
+                            }
+                            Line($"{indent}{row}{line}");
                         }
                     }
                     break;
@@ -306,14 +325,14 @@ namespace StandIn
                     result = LabelText(label);
                     break;
                 case Button button:
-                    return $"[{Item(button.Text, () => MainThread.Run(button.SendClicked))}] {button.Text}" + (button.BackgroundColor.ToHex() == "#FF2EA2D7" ? "*" : "");
+                    return $"{Item(button.Text, () => MainThread.Run(button.SendClicked))}{button.Text}" + (button.BackgroundColor.ToHex() == "#FF2EA2D7" ? "*" : "");
                 case SearchBar search:
-                    return $"[{Item("search", null, t => MainThread.Run(() => search.Text = t))}] (search: {search.Text ?? search.Placeholder})";
+                    return $"{Item("search", null, t => MainThread.Run(() => search.Text = t))}(search: {search.Text ?? search.Placeholder})";
                 case BoxView box:
                     return box.HeightRequest >= 0 && box.HeightRequest < 1 ? "" : "|";
                 case Layout<View> layout:
                     result = string.Join("  ", layout.Children.Select(Flat).Where(s => s != ""));
-                    if (layout.BackgroundColor != Color.Default && layout.Parent is ViewCell)
+                    if (layout.BackgroundColor != Color.Default && layout.BackgroundColor != Color.WhiteSmoke && layout.Parent is ViewCell)
                     {
                         result += $"  (bg {layout.BackgroundColor.ToHex()})";
                     }
@@ -325,7 +344,7 @@ namespace StandIn
             if (tapGesture != null && result != "")
             {
                 var view = (View)element;
-                result = $"[{Item(result, () => MainThread.Run(() => tapGesture.SendTapped(view)))}] {result}";
+                result = $"{Item(result, () => MainThread.Run(() => tapGesture.SendTapped(view)))}{result}";
             }
             return result;
         }
@@ -349,7 +368,7 @@ namespace StandIn
                     "text" or "password" or "" when Get("tag") == "input" => $"{Get("text")}: {(Get("type") == "password" ? new string('*', Get("value").Length) : Get("value"))}",
                     _ => Get("tag") == "a" ? $"{Get("text")} -> {Get("href")}" : Get("text")
                 };
-                Line($"  [{Item(label, () => view.Tap(web), t => view.Type(web, t))}] {label}");
+                Line($"  {Item(label, () => view.Tap(web), t => view.Type(web, t))}{label}");
             }
         }
     }
