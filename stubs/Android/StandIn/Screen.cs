@@ -280,7 +280,7 @@ namespace StandIn
                         }
                     }
                     break;
-                case Layout<View> layout when layout is StackLayout stack && stack.Orientation == StackOrientation.Horizontal || layout is Grid:
+                case Layout<View> layout when (layout is StackLayout stack && stack.Orientation == StackOrientation.Horizontal || layout is Grid) && !layout.Children.Any(c => c is ListView):
                     var flat = Flat(layout);
                     if (flat.Trim() != "")
                     {
