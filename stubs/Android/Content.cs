@@ -35,9 +35,18 @@ namespace Android.Content
 
         public void SendBroadcast(Intent intent) => StandIn.Phone.SendBroadcast(intent);
 
+        /// <summary>
+        /// The connectivity broadcast is sticky: a new receiver gets the last one at once.
+        /// </summary>
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             StandIn.Phone.Receivers.Add((receiver, filter, this));
+            var sticky = new Intent(StandIn.Phone.ConnectivityChange);
+            if (filter.Actions.Contains(sticky.Action))
+            {
+                StandIn.MainThread.Post(() => receiver.OnReceive(this, sticky));
+                return sticky;
+            }
             return null;
         }
 

@@ -53,6 +53,14 @@ namespace AdvisorMobile.Tests
     {
         protected PhoneTest()
         {
+            Restart();
+        }
+
+        /// <summary>
+        /// Opens the app afresh, its data cleared, on a phone set up as the test has set it.
+        /// </summary>
+        protected static void Restart()
+        {
             Phone.ClearAppData();
             MainThread.Run(() =>
             {
@@ -70,6 +78,7 @@ namespace AdvisorMobile.Tests
 
         public void Dispose()
         {
+            Phone.HasSensor = Phone.FingerEnrolled = Phone.ScreenLock = true;
             Assert.Empty(MainThread.Crashes);
         }
 

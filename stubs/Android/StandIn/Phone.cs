@@ -44,6 +44,8 @@ namespace StandIn
 
         static Type launcher;
 
+        public const string ConnectivityChange = "android.net.conn.CONNECTIVITY_CHANGE";
+
         public static Activity Foreground => Activities.LastOrDefault();
 
         public static bool InBackground { get; private set; }
@@ -150,7 +152,7 @@ namespace StandIn
         public static void SetNetwork(bool on)
         {
             NetworkOn = on;
-            SendBroadcast(new Intent("android.net.conn.CONNECTIVITY_CHANGE"));
+            SendBroadcast(new Intent(ConnectivityChange));
         }
 
         /// <summary>

@@ -125,7 +125,7 @@ namespace StandIn
                     Line($"  {Item(choice, () => MainThread.Run(() => { FormsPlatform.ActionSheet = null; sheet.SetResult(choice); }))}{choice}");
                 }
             }
-            for (; appsShown < Phone.OtherApps.Count; appsShown++)
+            for (appsShown = Math.Min(appsShown, Phone.OtherApps.Count); appsShown < Phone.OtherApps.Count; appsShown++)
             {
                 Line("[another app opened] " + Phone.OtherApps[appsShown]);
             }
