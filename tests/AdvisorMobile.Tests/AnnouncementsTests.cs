@@ -12,18 +12,10 @@ namespace AdvisorMobile.Tests
 
         static AnnouncementsData Sent() => (AnnouncementsData)Announcements().PageData;
 
-        static void SignOut()
-        {
-            MainThread.Run(FormsPlatform.TapMenuButton);
-            WaitFor("== menu ==").Tap("SIGN OUT");
-            WaitFor("] Login");
-        }
-
         [Fact]
         public void UnreadCountLeavesOutAnnouncementsShownBefore()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             MainThread.Run(() =>
             {
                 var sent = Sent();
@@ -36,16 +28,14 @@ namespace AdvisorMobile.Tests
                 Assert.Equal(Sent().SystemAnnouncements.Select(a => a.Id.ToString()), App.GetAnnouncementValue("SystemAnnouncementIds"));
             });
             SignOut();
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             MainThread.Run(() => Assert.Equal(0, Announcements().Count));
         }
 
         [Fact]
         public void ListAndDetailsShowBothKindsWithHtmlAsText()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             var screen = OpenFromMenu("ANNOUNCEMENTS", "Scheduled maintenance");
             Assert.Contains("Office closed - 11/25/2026", screen.Text);
             screen.Tap("Scheduled maintenance");

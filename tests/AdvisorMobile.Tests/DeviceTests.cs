@@ -13,8 +13,7 @@ namespace AdvisorMobile.Tests
     {
         static void SignInToDocuments()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             OpenFromMenu("DOCUMENTS", "-- Documents --");
         }
 
@@ -35,8 +34,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void TimeoutAppliesOnlyToASignedInDocumentsOrAnnouncementsPage()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             MainThread.Run(() =>
             {
                 App.lastActiveTime = DateTime.Now.AddHours(-1);
@@ -55,8 +53,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void NetworkLossShowsTheReconnectScreenWhoseButtonOpensSettings()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             MainThread.Run(() => Phone.SetNetwork(false));
             var screen = WaitFor("[ReconnectActivity]");
             MainThread.Run(() =>
@@ -72,8 +69,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void NetworkRegainedStartsTheAppAgainAndALossWhilePausedIsOnlyRecorded()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             MainThread.Run(() =>
             {
                 Phone.SetBackground(true);
@@ -134,8 +130,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void BackLeadsToTheLandingPageWhenSignedInAndClosesTheAppWhenNot()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             OpenFromMenu("CONTACT", "Adam Advisor");
             var before = MainThread.Run(() => Application.Current.MainPage);
             MainThread.Run(Phone.Back);
@@ -156,8 +151,7 @@ namespace AdvisorMobile.Tests
             MainThread.Run(() => Phone.Finger("ok"));
             WaitFor("Jane Client: Dashboard");
             Assert.Equal("jane", new AccountStoreHelper().UserName);
-            MainThread.Run(FormsPlatform.TapMenuButton);
-            WaitFor("== menu ==").Tap("SIGN OUT");
+            SignOut();
             WaitFor("Sign in with Touch ID").Tap("Sign in with Touch ID");
             WaitFor("Touch the fingerprint sensor");
             MainThread.Run(() => Phone.Finger("no"));
@@ -198,8 +192,7 @@ namespace AdvisorMobile.Tests
             WaitFor("Touch the fingerprint sensor");
             MainThread.Run(() => Phone.Finger("ok"));
             WaitFor("Jane Client: Dashboard");
-            MainThread.Run(FormsPlatform.TapMenuButton);
-            WaitFor("== menu ==").Tap("SIGN OUT");
+            SignOut();
             var screen = WaitFor("Sign in with Touch ID");
             screen.Type("User name", "tom");
             screen.Tap("Sign in with Touch ID");
@@ -219,8 +212,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void LinksToOtherAppsStartTheirIntentsAndThePageStays()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             var screen = OpenFromMenu("CONTACT", "Adam Advisor");
             foreach (var link in new[] { "Email", "Call", "Office", "Website" })
             {

@@ -43,8 +43,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void MenuItemWithAUrlOpensItsPage()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             var screen = OpenFromMenu("CONTACT", "Adam Advisor");
             Assert.Contains(") CONTACT ==", screen.Text);
             Assert.Contains("web: http://127.0.0.1:5080/Contact.aspx", screen.Text);
@@ -53,8 +52,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void DocumentsListSearchSortFoldersDetailsAndPreview()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             var screen = OpenFromMenu("DOCUMENTS", "-- Documents --");
             Assert.Contains("-- Folders --", screen.Text);
             Assert.Contains("{renvovel-custom:Y}", screen.Text);
@@ -94,8 +92,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void LabelFilterAppliesAndClears()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             var screen = OpenFromMenu("DOCUMENTS", "-- Documents --");
             screen.Tap("{FontAwesome:f0b0}");
             screen = WaitFor("0 Selected");
@@ -148,8 +145,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void ApplyReloadsOnlyWhenTheSelectionChanged()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             var screen = OpenFromMenu("DOCUMENTS", "-- Documents --");
             screen.Tap("{FontAwesome:f0b0}");
             WaitFor("0 Selected").Tap("Tax");

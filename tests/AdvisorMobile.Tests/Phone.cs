@@ -110,6 +110,22 @@ namespace AdvisorMobile.Tests
             return WaitFor(shows);
         }
 
+        /// <summary>
+        /// Signs in as the client user jane, on her landing page.
+        /// </summary>
+        protected static Screen SignInAsJane(params string[] ticks)
+        {
+            SignIn("jane", "jane-pass", ticks);
+            return WaitFor("Jane Client: Dashboard");
+        }
+
+        protected static Screen SignOut()
+        {
+            MainThread.Run(FormsPlatform.TapMenuButton);
+            WaitFor("== menu ==").Tap("SIGN OUT");
+            return WaitFor("] Login");
+        }
+
         protected static Screen SignIn(string user, string password, params string[] ticks)
         {
             var screen = WaitFor("] Login");

@@ -13,8 +13,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void ClientSignsInToTheMenuPageOnTheLandingPage()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             MainThread.Run(() =>
             {
                 Assert.True(App.IsLoggedIn);
@@ -48,8 +47,7 @@ namespace AdvisorMobile.Tests
         {
             SignIn("jane", "jane-pass", "Remember me");
             WaitFor("Jane Client: Dashboard");
-            MainThread.Run(FormsPlatform.TapMenuButton);
-            WaitFor("SIGN OUT").Tap("SIGN OUT");
+            SignOut();
             var screen = WaitFor("User name: jane");
             Assert.Contains("Remember me [x]", screen.Text);
             Assert.Contains("Portal code: ACME", screen.Text);
@@ -72,12 +70,9 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void SignOutResetsTheSessionAndClearsCookies()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             MainThread.Run(() => Assert.Contains(App.cookies, c => c.Key == "ASP.NET_SessionId"));
-            MainThread.Run(FormsPlatform.TapMenuButton);
-            WaitFor("SIGN OUT").Tap("SIGN OUT");
-            WaitFor("] Login");
+            SignOut();
             MainThread.Run(() =>
             {
                 Assert.False(App.IsLoggedIn);
@@ -92,8 +87,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void SessionEndedOnThePortalSignsOutAtTheNextPage()
         {
-            SignIn("jane", "jane-pass");
-            WaitFor("Jane Client: Dashboard");
+            SignInAsJane();
             var cookie = MainThread.Run(() => App.cookies.First(c => c.Key == "ASP.NET_SessionId").Value);
             var cookies = new CookieContainer();
             cookies.Add(new Cookie("ASP.NET_SessionId", cookie, "/", "127.0.0.1"));
