@@ -102,7 +102,7 @@ namespace AdvisorMobile.Tests
             Assert.Contains("] Clear", screen.Text);
             screen.Tap("Tax");
             WaitFor("2 Selected").Tap("ALL");
-            WaitFor("ALL*").Tap("Apply");
+            WaitFor("ALL (bg #FF2EA2D7)").Tap("Apply");
             screen = WaitFor("{FontAwesome:f00c}) DOCUMENTS", absent: true);
             screen = WaitFor("{FontAwesome:f00c}");
             Assert.Contains("There are no matching documents.", screen.Text);
@@ -110,7 +110,7 @@ namespace AdvisorMobile.Tests
 
             screen.Tap("{FontAwesome:f00c}");
             WaitFor("2 Selected").Tap("ANY");
-            WaitFor("ANY*").Tap("Apply");
+            WaitFor("ANY (bg #FF2EA2D7)").Tap("Apply");
             screen = WaitFor("Investment Policy.pdf");
             Assert.DoesNotContain("Welcome Letter.docx", screen.Text);
 

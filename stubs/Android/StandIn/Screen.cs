@@ -325,7 +325,7 @@ namespace StandIn
                     result = LabelText(label);
                     break;
                 case Button button:
-                    return $"{Item(button.Text, () => MainThread.Run(button.SendClicked))}{button.Text}" + (button.BackgroundColor.ToHex() == "#FF2EA2D7" ? "*" : "");
+                    return $"{Item(button.Text, () => MainThread.Run(button.SendClicked))}{button.Text}" + (button.BackgroundColor == Color.Default ? "" : $" (bg {button.BackgroundColor.ToHex()})");
                 case SearchBar search:
                     return $"{Item("search", null, t => MainThread.Run(() => search.Text = t))}(search: {search.Text ?? search.Placeholder})";
                 case BoxView box:
