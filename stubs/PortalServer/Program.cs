@@ -336,6 +336,8 @@ class Portal
           $('#touchIdCheckbox').change(function () { call(this.checked ? 'invokeTouchIdEnrollAction' : 'invokeTouchIdUnenrollAction'); });
           $('#UserLogin_LoginButton').click(function () {
             call('invokeLoginClickAction', JSON.stringify({ username: $('#UserLogin_UserName').val(), portalCode: $('#PortalCode').val() }));
+            // The form posts a moment later: the app reads the fields when told, and a web view
+            // runs no script in a page whose post is under way.
             setTimeout(function () { $('#loginForm').submit(); }, 250);
           });
         </script>
