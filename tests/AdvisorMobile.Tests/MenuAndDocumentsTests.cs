@@ -21,6 +21,8 @@ namespace AdvisorMobile.Tests
             Assert.Contains("[MainActivity] status bar #1F3A5A, light icons", screen.Text);
             var total = MainThread.Run(() => Item("DOCUMENTS").Count + Item("ANNOUNCEMENTS").Count);
             Assert.Contains($"{{FontAwesome:f111}}{{FontAwesome:{total}}}) DASHBOARD", screen.Text);
+            MainThread.Run(() => AppPage.mobileData.MenuBackgroundColor = "#F0F0F0");
+            WaitFor("status bar #F0F0F0, dark icons");
             MainThread.Run(FormsPlatform.TapMenuButton);
             screen = WaitFor("Data as of 12/11/2026");
             Assert.Contains("JANE CLIENT", screen.Text);
