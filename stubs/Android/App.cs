@@ -404,10 +404,6 @@ namespace Android.Hardware.Fingerprints
 {
     public enum FingerprintState
     {
-        ErrorHwUnavailable = 1,
-        ErrorUnableToProcess = 2,
-        ErrorTimeout = 3,
-        ErrorCanceled = 5,
         ErrorLockout = 7
     }
 

@@ -217,10 +217,7 @@ namespace Android.Content.Res
     {
         public ColorStateList(Graphics.Color color)
         {
-            DefaultColor = color;
         }
-
-        public Graphics.Color DefaultColor { get; }
     }
 }
 

@@ -206,6 +206,9 @@ namespace Xamarin.Forms.Platform.Android
             Control.Text = Element.FormattedText?.ToString() ?? Element.Text ?? "";
         }
 
+        /// <summary>
+        /// A label's renderer hears only of its label's arrival: it keeps no view of its own.
+        /// </summary>
         private protected override void Left()
         {
         }

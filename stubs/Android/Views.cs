@@ -154,12 +154,6 @@ namespace Android.Views
             child.Parent = this;
         }
 
-        public void RemoveView(View child)
-        {
-            Children.Remove(child);
-            child.Parent = null;
-        }
-
         public virtual void RemoveAllViews()
         {
             foreach (var child in Children)
@@ -337,13 +331,10 @@ namespace Android.Widget
         {
         }
 
-        public int Selector { get; private set; }
-
         public Color CacheColorHint { get; set; }
 
         public void SetSelector(int resource)
         {
-            Selector = resource;
         }
     }
 }

@@ -143,13 +143,18 @@ namespace AdvisorMobile.Tests
             WaitFor("(the app is closed)");
         }
 
-        [Fact]
-        public void FingerprintEnrolsThenSignsIn()
+        static void EnrolFingerprint()
         {
             SignIn("jane", "jane-pass", "Touch ID");
             WaitFor("Touch the fingerprint sensor");
             MainThread.Run(() => Phone.Finger("ok"));
             WaitFor("Jane Client: Dashboard");
+        }
+
+        [Fact]
+        public void FingerprintEnrolsThenSignsIn()
+        {
+            EnrolFingerprint();
             Assert.Equal("jane", new AccountStoreHelper().UserName);
             SignOut();
             WaitFor("Sign in with Touch ID").Tap("Sign in with Touch ID");
@@ -188,10 +193,7 @@ namespace AdvisorMobile.Tests
         [Fact]
         public void FingerprintRefusesAnotherUserName()
         {
-            SignIn("jane", "jane-pass", "Touch ID");
-            WaitFor("Touch the fingerprint sensor");
-            MainThread.Run(() => Phone.Finger("ok"));
-            WaitFor("Jane Client: Dashboard");
+            EnrolFingerprint();
             SignOut();
             var screen = WaitFor("Sign in with Touch ID");
             screen.Type("User name", "tom");

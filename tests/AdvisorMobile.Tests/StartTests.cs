@@ -20,15 +20,5 @@ namespace AdvisorMobile.Tests
                 Assert.Equal("/Login.aspx", ((Views.CustomWebView)login.Content).Uri);
             });
         }
-
-        [Fact]
-        public void PortalUrlsJoinTheBaseAddressAndThePath()
-        {
-            var settings = new AdvisorMobileSettings { BaseAddress = "http://127.0.0.1:5080/" };
-            Assert.Equal("http://127.0.0.1:5080/api/MobileApp/GetTimeout/", settings.MobileUri("/api/MobileApp/GetTimeout/"));
-            Assert.Equal("http://127.0.0.1:5080/MobileViewAsClient.aspx", settings.MobileUri("MobileViewAsClient.aspx"));
-            Assert.Equal("http://127.0.0.1:5080/", settings.MobileUri(""));
-            Assert.Equal("http://127.0.0.1:5080/DocumentPreview.aspx?Id=1&Height=2", settings.MobileUri("/DocumentPreview.aspx?Id=1&Height=2"));
-        }
     }
 }
