@@ -17,13 +17,14 @@ namespace Xamarin.Forms
 
         /// <summary>
         /// Sets Device.PlatformServices (Android, the idiom from the isTablet resource, the main
-        /// thread) and registers the renderers named by ExportRenderer attributes.
+        /// thread), Device.Info (the screen) and registers the renderers named by ExportRenderer attributes.
         /// </summary>
         public static void Init(Context activity, Bundle bundle)
         {
             Context = activity;
             Device.PlatformServices = new StandIn.PlatformServices();
             Device.SetIdiom(activity.Resources.GetBoolean(StandIn.ResourceTable.Id("Boolean", "isTablet")) ? TargetIdiom.Tablet : TargetIdiom.Phone);
+            Device.Info = new StandIn.ScreenInfo(activity.Resources.DisplayMetrics);
             DependencyService.Register<Internals.ISystemResourcesProvider, StandIn.PlatformServices>();
             DependencyService.Register<Internals.IDeserializer, StandIn.PlatformServices>();
             StandIn.FormsPlatform.RegisterRenderers();

@@ -79,6 +79,7 @@ namespace AdvisorMobile.Tests
         public void Dispose()
         {
             Phone.HasSensor = Phone.FingerEnrolled = Phone.ScreenLock = true;
+            Phone.IsTablet = false;
             Assert.Empty(MainThread.Crashes);
         }
 

@@ -20,5 +20,23 @@ namespace AdvisorMobile.Tests
                 Assert.Equal("/Login.aspx", ((Views.CustomWebView)login.Content).Uri);
             });
         }
+
+        [Fact]
+        public void StartsOnATabletAndReachesTheLabelFilter()
+        {
+            Phone.IsTablet = true;
+            Restart();
+            SignInAsJane();
+            MainThread.Run(() =>
+            {
+                Assert.Equal(TargetIdiom.Tablet, Device.Idiom);
+                Assert.Equal(1280, App.ScreenWidth);
+            });
+            OpenFromMenu("DOCUMENTS", "-- Documents --").Tap("{FontAwesome:f0b0}");
+            WaitFor("0 Selected").Tap("Planning");
+            WaitFor("1 Selected").Tap("Apply");
+            WaitFor("Investment Policy.pdf");
+            Assert.Contains("Investment Policy.pdf", WaitFor("Welcome Letter.docx", absent: true).Text);
+        }
     }
 }

@@ -122,4 +122,23 @@ namespace StandIn
             }
         }
     }
+
+    /// <summary>
+    /// Device.Info: the screen's size in pixels and in scaled units, from the display metrics.
+    /// </summary>
+    public class ScreenInfo : DeviceInfo
+    {
+        readonly Android.Util.DisplayMetrics metrics;
+
+        public ScreenInfo(Android.Util.DisplayMetrics metrics)
+        {
+            this.metrics = metrics;
+        }
+
+        public override Size PixelScreenSize => new Size(this.metrics.WidthPixels, this.metrics.HeightPixels);
+
+        public override Size ScaledScreenSize => new Size(this.metrics.WidthPixels / this.ScalingFactor, this.metrics.HeightPixels / this.ScalingFactor);
+
+        public override double ScalingFactor => this.metrics.Density;
+    }
 }
