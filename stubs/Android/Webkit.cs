@@ -108,6 +108,12 @@ namespace Android.Webkit
         /// </summary>
         public static bool Busy => Volatile.Read(ref busy) > 0;
 
+        /// <summary>
+        /// When a web view last finished a load, a script or a navigation step: a tap's click may
+        /// start a navigation a moment after it returns.
+        /// </summary>
+        public static DateTime LastStep { get; private set; } = DateTime.Now;
+
         public WebSettings Settings { get; } = new WebSettings();
 
         public string Url { get; private set; }
@@ -252,6 +258,7 @@ namespace Android.Webkit
                     }
                     finally
                     {
+                        LastStep = DateTime.Now;
                         Interlocked.Decrement(ref busy);
                     }
                 }, TaskScheduler.Default).Unwrap();
@@ -277,7 +284,9 @@ namespace Android.Webkit
                 const a = e.target.closest && e.target.closest('a[href]');
                 if (a && !/^(https?|javascript):/i.test(a.href)) { e.preventDefault(); __standInNavigate(JSON.stringify({ type: 'standIn', name: '', seq: 0, isTrivial: true, args: [a.href] })); } }, true);");
             await tab.SetRequestInterceptionAsync(true);
-            tab.Request += (sender, e) => _ = Intercept(tab, e.Request);
+            // Off the browser connection's thread: the app may ask ShouldOverrideUrlLoading while
+            // the main thread waits on the browser for cookies.
+            tab.Request += (sender, e) => _ = Task.Run(() => Intercept(tab, e.Request));
             tab.FrameNavigated += (sender, e) =>
             {
                 if (e.Frame == tab.MainFrame)

@@ -215,12 +215,13 @@ namespace StandIn
         }
 
         /// <summary>
-        /// Waits until the main thread has been quiet for a while, or the time is up.
+        /// Waits until the main thread and the web views have been quiet for a while, or the time is up.
         /// </summary>
         public static void Settle(int quietMilliseconds = 400, int timeoutMilliseconds = 15000)
         {
             var end = DateTime.Now.AddMilliseconds(timeoutMilliseconds);
-            while (DateTime.Now < end && (MainThread.IsBusy || Android.Webkit.WebView.Busy || (DateTime.Now - MainThread.LastTurn).TotalMilliseconds < quietMilliseconds))
+            while (DateTime.Now < end && (MainThread.IsBusy || Android.Webkit.WebView.Busy
+                || (DateTime.Now - (MainThread.LastTurn > Android.Webkit.WebView.LastStep ? MainThread.LastTurn : Android.Webkit.WebView.LastStep)).TotalMilliseconds < quietMilliseconds))
             {
                 Thread.Sleep(25);
             }
