@@ -1,7 +1,7 @@
 // Stand-in for the advisory portal, which can't be had here: its sign-in pages, the pages that the
 // app's menu opens and the JSON API that the app calls. Its data lie in portal.json beside it (or the
-// file given with --data); what the app changes (documents read, announcements deleted, sessions) is
-// kept in memory while it runs. Listens on http://127.0.0.1:5080, config.json's base address.
+// file given with --data); what the app changes (documents read, announcements deleted, agreements
+// accepted, sessions) is kept in memory while it runs. Listens on http://127.0.0.1:5080, config.json's base address.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Text.Json.Nodes;
@@ -28,6 +28,7 @@ class Portal
     readonly ConcurrentDictionary<string, Session> sessions = new();
     readonly ConcurrentDictionary<string, HashSet<int>> readDocuments = new();
     readonly ConcurrentDictionary<string, HashSet<string>> deletedAnnouncements = new();
+    readonly ConcurrentDictionary<string, bool> acceptedAgreements = new();
 
     public Portal(JsonNode data)
     {
@@ -50,8 +51,16 @@ class Portal
         app.MapGet("/Login.aspx", () => Html("Sign in", LoginForm(null)));
         app.MapPost("/Login.aspx", SignIn);
         app.MapGet("/LoginMobileSuccessful.aspx", (HttpContext context) => Page(context, session => Html("Signed in",
-            Hidden("hdToken", session.Token) + Hidden("hdLandingUrl", (string)(session.User["Advisor"] != null ? "MobileViewAsClient.aspx" : session.Client["LandingPage"]))
+            Hidden("hdToken", session.Token) + Hidden("hdLandingUrl", LandingUrl(session))
             + Hidden("hdTouchIdSetup", session.TouchIdSetup ? "true" : "false") + "<p>Signing in...</p>")));
+        app.MapGet("/ClientUserAgreement.aspx", (HttpContext context) => Page(context, session => Html("Client user agreement",
+            "<h1>Client user agreement</h1><p>The portal shows your accounts and documents for your own use. Keep your sign-in details private.</p>"
+            + "<form method=\"post\" action=\"/ClientUserAgreement.aspx\"><button id=\"agree\">I agree</button></form>")));
+        app.MapPost("/ClientUserAgreement.aspx", (HttpContext context) => Page(context, session =>
+        {
+            acceptedAgreements[(string)session.User["UserName"]] = true;
+            return Results.Redirect("/LoginMobileSuccessful.aspx");
+        }));
         app.MapGet("/Signout.aspx", (HttpContext context) =>
         {
             if (context.Request.Cookies.TryGetValue(SessionCookie, out var id))
@@ -171,6 +180,23 @@ class Portal
             return redirect ? Results.Redirect(ExpiredRedirect) : Results.Unauthorized();
         }
         return call(session);
+    }
+
+    /// <summary>
+    /// An advisor first picks a client; a user who has not accepted the client user agreement sees
+    /// it first; else the client's landing page.
+    /// </summary>
+    string LandingUrl(Session session)
+    {
+        if (session.User["Advisor"] != null)
+        {
+            return "MobileViewAsClient.aspx";
+        }
+        if ((bool?)session.User["AgreementAccepted"] == false && !acceptedAgreements.ContainsKey((string)session.User["UserName"]))
+        {
+            return "ClientUserAgreement.aspx";
+        }
+        return (string)session.Client["LandingPage"];
     }
 
     JsonNode Client(int id) => data["Clients"].AsArray().First(c => (int)c["Id"] == id);

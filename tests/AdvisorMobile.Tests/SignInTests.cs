@@ -43,6 +43,21 @@ namespace AdvisorMobile.Tests
         }
 
         [Fact]
+        public void NewUserAcceptsTheClientUserAgreementBeforeTheMenuPage()
+        {
+            SignIn("kim", "kim-pass");
+            var screen = WaitFor("web: http://127.0.0.1:5080/ClientUserAgreement.aspx");
+            Assert.DoesNotContain("menu button", screen.Text);
+            MainThread.Run(() => Assert.IsType<WebContentPage>(((AppPage)Application.Current.MainPage).Detail));
+            screen.Tap("I agree");
+            WaitFor("Jane Client: Dashboard");
+            MainThread.Run(() => Assert.Equal("JANE CLIENT", AppPage.mobileData.UsernameMenuItem.Title));
+            SignOut();
+            SignIn("kim", "kim-pass");
+            WaitFor("Jane Client: Dashboard");
+        }
+
+        [Fact]
         public void RememberMeFillsTheUserNameAfterSignOut()
         {
             SignIn("jane", "jane-pass", "Remember me");
