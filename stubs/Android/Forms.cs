@@ -17,7 +17,8 @@ namespace Xamarin.Forms
 
         /// <summary>
         /// Sets Device.PlatformServices (Android, the idiom from the isTablet resource, the main
-        /// thread), Device.Info (the screen) and registers the renderers named by ExportRenderer attributes.
+        /// thread) and Device.Info (the screen), and registers the renderers named by ExportRenderer
+        /// attributes.
         /// </summary>
         public static void Init(Context activity, Bundle bundle)
         {

@@ -1,7 +1,8 @@
 // Stand-in for the advisory portal, which can't be had here: its sign-in pages, the pages that the
 // app's menu opens and the JSON API that the app calls. Its data lie in portal.json beside it (or the
 // file given with --data); what the app changes (documents read, announcements deleted, agreements
-// accepted, sessions) is kept in memory while it runs. Listens on http://127.0.0.1:5080, config.json's base address.
+// accepted, sessions) is kept in memory while it runs. Listens on http://127.0.0.1:5080, config.json's
+// base address.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Text.Json.Nodes;
@@ -55,7 +56,7 @@ class Portal
             + Hidden("hdTouchIdSetup", session.TouchIdSetup ? "true" : "false") + "<p>Signing in...</p>")));
         app.MapGet("/ClientUserAgreement.aspx", (HttpContext context) => Page(context, session => Html("Client user agreement",
             "<h1>Client user agreement</h1><p>The portal shows your accounts and documents for your own use. Keep your sign-in details private.</p>"
-            + "<form method=\"post\" action=\"/ClientUserAgreement.aspx\"><button id=\"agree\">I agree</button></form>")));
+            + "<form method=\"post\" action=\"/ClientUserAgreement.aspx\"><button>I agree</button></form>")));
         app.MapPost("/ClientUserAgreement.aspx", (HttpContext context) => Page(context, session =>
         {
             acceptedAgreements[(string)session.User["UserName"]] = true;

@@ -215,7 +215,8 @@ namespace StandIn
         }
 
         /// <summary>
-        /// Waits until the main thread and the web views have been quiet for a while, or the time is up.
+        /// Waits until the main thread and the web views have been quiet for a while, or the time is
+        /// up.
         /// </summary>
         public static void Settle(int quietMilliseconds = 400, int timeoutMilliseconds = 15000)
         {
