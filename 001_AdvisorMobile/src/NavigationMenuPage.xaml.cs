@@ -75,8 +75,10 @@ namespace AdvisorMobile
                     {
                         menuItems.RemoveAt(indexOfMenuItem);
                         // Removing an item above the highlighted one moves it up. For example,
-                        // highlighted at 5 and removing index 3 gives 4.
-                        if(previousMenuItemTappedIndex > indexOfMenuItem)
+                        // highlighted at 5 and removing index 3 gives 4. Removing the highlighted
+                        // item itself moves the index to the item before it, so it never points
+                        // past the end of the list.
+                        if(previousMenuItemTappedIndex >= indexOfMenuItem)
                         {
                             previousMenuItemTappedIndex--;
                         }

@@ -40,6 +40,16 @@ namespace AdvisorMobile.Tests
             WaitFor("== menu ==").Tap("ACCOUNTS");
             WaitFor("HOLDINGS", absent: true);
             MainThread.Run(() => Assert.Equal(new[] { "ACCOUNTS" }, Highlighted()));
+
+            // A menu that ends with a parent: its last child highlighted, then the parent collapsed.
+            MainThread.Run(() => AppPage.mobileData.MenuItems.Move(1, AppPage.mobileData.MenuItems.Count - 1));
+            WaitFor("== menu ==").Tap("ACCOUNTS");
+            WaitFor("HOLDINGS").Tap("HOLDINGS");
+            WaitFor("Jane Client: Holdings");
+            MainThread.Run(FormsPlatform.TapMenuButton);
+            WaitFor("== menu ==").Tap("ACCOUNTS");
+            WaitFor("HOLDINGS", absent: true);
+            MainThread.Run(() => Assert.Equal(new[] { "ACCOUNTS" }, Highlighted()));
         }
 
         [Fact]
