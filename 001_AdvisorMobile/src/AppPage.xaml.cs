@@ -74,24 +74,31 @@ namespace AdvisorMobile
 
         public async void GetTimeout()
         {
-            var cookieContainer = new CookieContainer();
-            var handler = new HttpClientHandler { UseCookies = true, UseDefaultCredentials = true, CookieContainer = cookieContainer };
-            foreach (var cookie in App.cookies)
+            try
             {
-                cookieContainer.Add(new Uri(App.Settings.MobileUri("/api/MobileApp/GetTimeout/")), new Cookie(cookie.Key.Trim(), cookie.Value));
-            }
-
-            using (var client = new HttpClient(handler))
-            {
-                client.DefaultRequestHeaders.Add("Authorization", App.AuthorizationToken);
-                using (HttpResponseMessage response = await client.GetAsync(App.Settings.MobileUri("/api/MobileApp/GetTimeout/")))
+                var cookieContainer = new CookieContainer();
+                var handler = new HttpClientHandler { UseCookies = true, UseDefaultCredentials = true, CookieContainer = cookieContainer };
+                foreach (var cookie in App.cookies)
                 {
-                    if (App.IsLoggedIn && !App.IsLoggedOut && response.IsSuccessStatusCode)
+                    cookieContainer.Add(new Uri(App.Settings.MobileUri("/api/MobileApp/GetTimeout/")), new Cookie(cookie.Key.Trim(), cookie.Value));
+                }
+
+                using (var client = new HttpClient(handler))
+                {
+                    client.DefaultRequestHeaders.Add("Authorization", App.AuthorizationToken);
+                    using (HttpResponseMessage response = await client.GetAsync(App.Settings.MobileUri("/api/MobileApp/GetTimeout/")))
                     {
-                        string content = await response.Content.ReadAsStringAsync();
-                        App.SessionTimeout = JsonConvert.DeserializeObject<int>(content);
+                        if (App.IsLoggedIn && !App.IsLoggedOut && response.IsSuccessStatusCode)
+                        {
+                            string content = await response.Content.ReadAsStringAsync();
+                            App.SessionTimeout = JsonConvert.DeserializeObject<int>(content);
+                        }
                     }
                 }
+            }
+            catch (Exception)
+            {
+                // A failed request or a reply that is not a number keeps the timeout it had.
             }
         }
 

@@ -51,6 +51,21 @@ namespace AdvisorMobile.Tests
         }
 
         [Fact]
+        public void APortalThatCannotBeReachedSignsOutWithoutACrash()
+        {
+            SignInAsJane();
+            MainThread.Run(() => App.Settings.BaseAddress = "http://127.0.0.1:9");
+            MainThread.Run(Phone.Back);
+            WaitFor("web: chrome-error://");
+            Phone.Settle(1000);
+            MainThread.Run(() =>
+            {
+                Assert.False(App.IsLoggedIn);
+                Assert.Empty(MainThread.Crashes);
+            });
+        }
+
+        [Fact]
         public void NetworkLossShowsTheReconnectScreenWhoseButtonOpensSettings()
         {
             SignInAsJane();
