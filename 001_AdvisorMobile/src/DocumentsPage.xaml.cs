@@ -55,6 +55,9 @@ namespace AdvisorMobile
 
 		private bool canNavigate = true;
 
+		// Counts the document loads started, so a reply to an older one is dropped.
+		private int documentsLoad;
+
 		//Label that's used only when there are no documents to display.
 		private Label noContentLabel = new Label
 		{
@@ -296,11 +299,12 @@ namespace AdvisorMobile
 		}
 
 		/// <summary>
-		/// async void: callers cannot await this, so several loads may run at once and the last one
-		/// to finish wins the screen.
+		/// async void: callers cannot await this, so several loads may run at once; only the last one
+		/// started fills the screen.
 		/// </summary>
 		private async void GetDocuments()
 		{
+			var load = ++documentsLoad;
 			try
 			{
 				using (var handler = new HttpClientHandler() { UseCookies = true, UseDefaultCredentials = true, CookieContainer = new CookieContainer() })
@@ -358,6 +362,12 @@ namespace AdvisorMobile
 							{
 								App.lastActiveTime = DateTime.Now;
 								var responseContent = await response.Content.ReadAsStringAsync();
+								// A load started later, for newer search text or sort, has the
+								// documents to show.
+								if (load != documentsLoad)
+								{
+									return;
+								}
 								var documents = JsonConvert.DeserializeObject<MobileDocumentSection>(responseContent);
 
 								ClearToolBarItems();

@@ -72,6 +72,17 @@ namespace AdvisorMobile.Tests
             screen.Type("search", "statement");
             screen = WaitFor("-- Folders --", absent: true);
             Assert.Contains("Statements  Folder", screen.Text);
+            // The text deleted faster than the portal answers: the last text's documents stay.
+            MainThread.Run(() =>
+            {
+                for (var length = "statement".Length - 1; length >= 0; length--)
+                {
+                    screen.Type("search", "statement".Substring(0, length));
+                }
+            });
+            WaitFor("Welcome Letter.docx");
+            Phone.Settle(1000);
+            Assert.Contains("Welcome Letter.docx", Screen.Read().Text);
             screen.Type("search", "zzz");
             screen = WaitFor("There are no matching documents.");
             screen.Type("search", "");
