@@ -132,7 +132,9 @@ class Portal
             return Html("Sign in", LoginForm(error));
         }
 
-        var id = Guid.NewGuid().ToString("N");
+        // The session id is base64, so the cookie's value ends in equals signs; it is sent as it
+        // is, not escaped.
+        var id = Convert.ToBase64String(Guid.NewGuid().ToByteArray());
         sessions[id] = new Session
         {
             User = user,
@@ -141,7 +143,7 @@ class Portal
             TouchIdSetup = form["TouchId"] == "on",
             LastActive = DateTime.Now
         };
-        context.Response.Cookies.Append(SessionCookie, id, new CookieOptions { HttpOnly = true, Path = "/" });
+        context.Response.Headers.Append("Set-Cookie", $"{SessionCookie}={id}; path=/; httponly");
         return Results.Redirect("/LoginMobileSuccessful.aspx");
     }
 

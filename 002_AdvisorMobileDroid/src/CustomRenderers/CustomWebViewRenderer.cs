@@ -201,8 +201,8 @@ namespace AdvisorMobile.Droid.CustomRenderers
                     String[] passedCookies = cookies.Split(';');
                     for (int i = 0; i < passedCookies.Length; i++)
                     {
-                        String[] indx = passedCookies[i].Split('=');
-                        KeyValuePair<string, string> reqCookie = new KeyValuePair<string, string>(indx[0], indx[1]);
+                        String[] indx = passedCookies[i].Split(new char[] { '=' }, 2);
+                        KeyValuePair<string, string> reqCookie = new KeyValuePair<string, string>(indx[0], indx.Length > 1 ? indx[1] : "");
                         if (passedCookies[i].Contains("ASP"))
                         {
                             if (!App.cookies.Contains(reqCookie))
