@@ -40,6 +40,8 @@ namespace AdvisorMobile.Droid.CustomRenderers
                                         " function invokeLoginClickAction(data){ jsBridge.loginButtonClick(data);}";
         public static JSBridge jsBridge;
         public static AdvisorMobile.Views.CustomWebView customWebView;
+        // The page the web view's main frame shows; only the portal's own pages may use the bridge.
+        private static string pageUrl = "";
         protected override void OnDetachedFromWindow()
         {
             Android.Webkit.WebView advisorWebView = FindViewById<Android.Webkit.WebView>(AdvisorMobile.Droid.Resource.Id.advisorWebView);
@@ -193,6 +195,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
 
             public override void OnPageStarted(Android.Webkit.WebView view, string url, Bitmap favicon)
             {
+                pageUrl = url;
                 var prefs = PreferenceManager.GetDefaultSharedPreferences(CustomWebViewRenderer.webView.Context);
                 //Get the current cookies
                 String cookies = CookieManager.Instance.GetCookie(url);
@@ -491,12 +494,24 @@ namespace AdvisorMobile.Droid.CustomRenderers
                 return true;
             }
             /// <summary>
+            /// Only the portal's own pages may call the bridge; a page from another origin that the
+            /// web view shows gets nothing done.
+            /// </summary>
+            private static bool FromPortal()
+            {
+                return pageUrl.StartsWith(App.Settings.MobileUri(""), StringComparison.OrdinalIgnoreCase);
+            }
+            /// <summary>
             /// Webview login success callback
             /// </summary>
             /// <param name="data"></param>
             [JavascriptInterface][Export("loginSuccess")] 
             public void InvokeLoginSucceeded(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 LoginSuccess = false;
                 var jsonObject = JObject.Parse(data);
                 url = jsonObject["url"].ToString();
@@ -590,6 +605,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("touchIdCheck")] 
             public void InvokeTouchIdCheck(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 TouchIdSuccess = false;
                 isReturnForTouchIdSetup = true;
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
@@ -605,6 +624,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("setupTouchIdAction")] 
             public void InvokeSetupTouchIdAction(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 if (App.Settings.TouchIdEnroll)
                 {
                     if (GlobalVariables.FingerPrintDisabled != true && CheckForFingerPrintStatus())
@@ -641,6 +664,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("touchIdEnroll")] 
             public void InvokeTouchIdEnrollAction(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 App.Settings.TouchIdEnroll = true;
                 App.Settings.RememberMeEnroll = true;
 
@@ -650,12 +677,20 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("rememberMeAction")] 
             public void InvokeRememberMeAction(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 App.Settings.RememberMeEnroll = true;
             }
 
             [JavascriptInterface][Export("unenrollRememberMeAction")] 
             public void InvokeUnenrollRememberMeAction(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 App.Settings.RememberMeEnroll = false;
                 App.Settings.TouchIdEnroll = false;
             }
@@ -663,6 +698,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("unenrollTouchIdAction")] 
             public void InvokeUnenrollTouchIdAction(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 App.Settings.TouchIdEnroll = false;
             }
             /// <summary>
@@ -672,6 +711,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("loginButtonClick")] 
             public void InvokeLoginButtonClick(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 CustomWebViewRenderer renderer;
                 if (customWebViewRenderer != null && customWebViewRenderer.TryGetTarget(out renderer))
                 {
@@ -690,6 +733,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("isReturnForTouchIdPrompt")] 
             public void InvokeTouchIdPrompt(string data)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 ISharedPreferences prefs = PreferenceManager.GetDefaultSharedPreferences(CustomWebViewRenderer.webView.Context);
                 bool isEnabled = prefs.GetBoolean("loginTouchIdEnabled", false);
                 if (GlobalVariables.FingerPrintDisabled != true & isEnabled && CheckForFingerPrintStatus())
@@ -710,6 +757,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("loadTouchIdLogin")] 
             public void InvokeLoadTouchIdLogin(string loginMessage)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
 
                 App.Settings.Username = "";
                 App.Settings.Password = "";
@@ -797,6 +848,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
             [JavascriptInterface][Export("viewAsClient")]
             public void InvokeViewAsClientAction(string landingPage)
             {
+                if (!FromPortal())
+                {
+                    return;
+                }
                 url = landingPage;
                 CustomWebViewRenderer renderer;
                 if (customWebViewRenderer != null && customWebViewRenderer.TryGetTarget(out renderer))
