@@ -481,14 +481,21 @@ namespace AdvisorMobile.Droid.CustomRenderers
                 KeyguardManager keyguardManager =
                         (KeyguardManager)CustomWebViewRenderer.webView.Context.GetSystemService(Context.KeyguardService);
 
+                // The bridge's methods run off the main thread, so the alerts are shown on it.
                 if (keyguardManager.IsKeyguardSecure == false)
                 {
-                    AlertBoxDisplayOK(AndroidStrings.signIn, AndroidStrings.addLoginPin);
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    {
+                        AlertBoxDisplayOK(AndroidStrings.signIn, AndroidStrings.addLoginPin);
+                    });
                     return false;
                 }
                 if (fingerprintManager?.HasEnrolledFingerprints == false)
                 {
-                    AlertBoxDisplayOK(AndroidStrings.signIn, AndroidStrings.addFingerprint);
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    {
+                        AlertBoxDisplayOK(AndroidStrings.signIn, AndroidStrings.addFingerprint);
+                    });
                     return false;
                 }
                 return true;
