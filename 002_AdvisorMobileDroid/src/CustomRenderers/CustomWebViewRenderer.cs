@@ -77,10 +77,10 @@ namespace AdvisorMobile.Droid.CustomRenderers
                 App.cookies = new List<KeyValuePair<string, string>>();
                 clearCookies();
             }
-            webView = new Android.Webkit.WebView(Xamarin.Forms.Forms.Context);
-            webView.Id = Resource.Id.advisorWebView;
             if (Control == null)
             {
+                webView = new Android.Webkit.WebView(Xamarin.Forms.Forms.Context);
+                webView.Id = Resource.Id.advisorWebView;
                 webView.SetWebViewClient(new AdvisorMobileWebViewClient(this));
 
                 customWebView = Element;
@@ -224,7 +224,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
                     }
                 }
 
-                if (cookies != null && !cookies.ToLower().Contains("dfacookie"))
+                if (cookies == null || !cookies.ToLower().Contains("dfacookie"))
                 {
                     var dfaCookie = prefs.GetString("dfaCookie", null);
                     if (dfaCookie != null && dfaCookie.ToLower().Contains("dfacookie"))
@@ -875,7 +875,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
                 if (LoginSuccess && TouchIdSuccess)
                     if (customWebViewRenderer != null && customWebViewRenderer.TryGetTarget(out renderer))
                     {
-                        cm.Element.LoginSucceeded(url);
+                        renderer.Element.LoginSucceeded(url);
                     }
             }
         }
