@@ -34,7 +34,9 @@ namespace AdvisorMobile.Droid
             SetContentView(Resource.Layout.Main);
             Xamarin.Forms.Platform.Android.FormsAppCompatActivity.ToolbarResource = Resource.Layout.forms_toolbar;
             Xamarin.Forms.Platform.Android.FormsAppCompatActivity.TabLayoutResource = Resource.Layout.forms_tablayout;
+#if DEBUG
             Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
             // The receiver is registered before the base call, so a connectivity broadcast can
             // reach OnNetworkLost while the activity is still being created.
             RegisterNetworkServiceAction();
@@ -72,7 +74,9 @@ namespace AdvisorMobile.Droid
             }
             int resourceId = Resources.GetIdentifier("status_bar_height", "dimen", "android");
             int Statusheight = 0;
-            int Realscreenheight = (int)(Resources.DisplayMetrics.HeightPixels / Resources.DisplayMetrics.Density);
+            // Height in dp uses the short side on tablets and the long side on phones, as the width
+            // does, since the display may not have turned to the orientation lock yet.
+            int Realscreenheight = (int)((IsTablet(this) ? Math.Min(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels) : Math.Max(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels)) / Resources.DisplayMetrics.Density);
             if (resourceId > 0)
             {
                 Statusheight = (int)(Resources.GetDimensionPixelSize(resourceId) / Resources.DisplayMetrics.Density);

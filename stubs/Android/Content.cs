@@ -169,10 +169,13 @@ namespace Android.Content.Res
             public TypedArray ObtainStyledAttributes(int[] attrs) => new TypedArray(attrs);
         }
 
+        /// <summary>
+        /// The phone and the tablet are both held upright when the app starts.
+        /// </summary>
         public Util.DisplayMetrics DisplayMetrics => new Util.DisplayMetrics
         {
-            WidthPixels = StandIn.Phone.IsTablet ? 2560 : 1080,
-            HeightPixels = StandIn.Phone.IsTablet ? 1600 : 2340,
+            WidthPixels = StandIn.Phone.IsTablet ? 1600 : 1080,
+            HeightPixels = StandIn.Phone.IsTablet ? 2560 : 2340,
             Density = StandIn.Phone.Density
         };
 

@@ -31,6 +31,7 @@ namespace AdvisorMobile.Tests
             {
                 Assert.Equal(TargetIdiom.Tablet, Device.Idiom);
                 Assert.Equal(1280, App.ScreenWidth);
+                Assert.Equal(744, App.ScreenHeight);
             });
             OpenFromMenu("DOCUMENTS", "-- Documents --").Tap("{FontAwesome:f0b0}");
             WaitFor("0 Selected").Tap("Planning");
