@@ -10,6 +10,8 @@ namespace AdvisorMobile.Droid
     [Activity(Label = "ReconnectActivity")]
     public class ReconnectActivity : Activity, NetworkConnectivity.NetworkLostCallback, View.IOnClickListener
     {
+        NetworkConnectivity mReceiver;
+
         protected override void OnCreate(Bundle savedInstanceState)
         {
             SetContentView(Resource.Layout.activity_reconnect);
@@ -19,10 +21,17 @@ namespace AdvisorMobile.Droid
             base.OnCreate(savedInstanceState);
         }
 
+        protected override void OnDestroy()
+        {
+            // The receiver registered in OnCreate goes with the activity.
+            UnregisterReceiver(mReceiver);
+            base.OnDestroy();
+        }
+
         public void RegisterNetworkServiceAction()
         {
             // Each call registers a new receiver that reports back to this activity.
-            NetworkConnectivity mReceiver = new NetworkConnectivity();
+            mReceiver = new NetworkConnectivity();
             mReceiver.SetNetworkLostCallback(this);
 
             IntentFilter mIntentFilter = new IntentFilter();
