@@ -245,8 +245,12 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
             OnElementChanged(null, element);
         }
 
+        /// <summary>
+        /// The page is gone: its renderer is disposed, as the platform does.
+        /// </summary>
         void IStandInRenderer.Leave()
         {
+            Dispose();
         }
     }
 

@@ -25,6 +25,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
         Drawable notificationBadge;
         Drawable count;
         ImageButton menuButton;
+        Page detailPage;
 
         int detailPageNotificationCount;
         Color hamburgerMenuColor;
@@ -137,16 +138,46 @@ namespace AdvisorMobile.Droid.CustomRenderers
         {
             base.OnElementChanged(oldElement, newElement);
 
-            // The handler is attached only when the page is shown as the root; it is never
-            // detached here.
+            // The old element's detail page no longer reports to this renderer.
+            if (oldElement != null && detailPage != null)
+            {
+                oldElement.PropertyChanged -= MDPage_PropertyChanged;
+                detailPage.PropertyChanged -= DetailPage_PropertyChanged;
+                detailPage = null;
+            }
+
+            // The handler is attached only when the page is shown as the root, and moves to each
+            // new detail page.
             if (newElement.Navigation.NavigationStack.Count <= 1)
             {
                 MasterDetailPage MDPage = newElement as MasterDetailPage;
 
-                var DetailPage = MDPage.Detail;
+                detailPage = MDPage.Detail;
 
-                DetailPage.PropertyChanged += DetailPage_PropertyChanged;
+                detailPage.PropertyChanged += DetailPage_PropertyChanged;
+                MDPage.PropertyChanged += MDPage_PropertyChanged;
             }    
+        }
+
+        void MDPage_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "Detail")
+            {
+                detailPage.PropertyChanged -= DetailPage_PropertyChanged;
+                detailPage = ((MasterDetailPage)sender).Detail;
+                detailPage.PropertyChanged += DetailPage_PropertyChanged;
+            }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && detailPage != null)
+            {
+                Element.PropertyChanged -= MDPage_PropertyChanged;
+                detailPage.PropertyChanged -= DetailPage_PropertyChanged;
+                detailPage = null;
+            }
+            base.Dispose(disposing);
         }
 
         void DetailPage_PropertyChanged(object sender, PropertyChangedEventArgs e)
