@@ -53,6 +53,7 @@ namespace AdvisorMobile.Droid
             canvas.DrawText(icon, x + this.offset, y - this.offset, this.paint);
         }
 
-        public override int Opacity => this.alpha;
+        // The glyph leaves the rest of its bounds clear, so the drawable is translucent.
+        public override int Opacity => (int)Format.Translucent;
     }
 }
