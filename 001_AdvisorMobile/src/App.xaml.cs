@@ -77,10 +77,10 @@ namespace AdvisorMobile
             // both flags must agree before a timeout is applied.
             if (IsLoggedIn && !IsLoggedOut)
             {
-                var tabbedPage = Current.MainPage as MasterDetailPage;
-                if (tabbedPage != null)
+                var masterDetailPage = Current.MainPage as MasterDetailPage;
+                if (masterDetailPage != null)
                 {
-                    var navPage = tabbedPage.Detail as CustomNavigationPage;
+                    var navPage = masterDetailPage.Detail as CustomNavigationPage;
                     // The timeout is only enforced while the detail root is the documents or
                     // announcements page, unless the caller passes noDetailPageCheck.
                     if ((navPage != null && (navPage.RootPage is DocumentsPage || navPage.RootPage is AnnouncementsPage)) || noDetailPageCheck)
@@ -165,7 +165,7 @@ namespace AdvisorMobile
             {
                 // Only the first match is removed for each id, so duplicates in the stored list
                 // leave later copies.
-                var index = keyValue.IndexOf(keyValue.Where(X => X == announcementId).FirstOrDefault());
+                var index = keyValue.IndexOf(keyValue.Where(id => id == announcementId).FirstOrDefault());
                 if (index != -1)
                 {
                     keyValue.RemoveAt(index);

@@ -246,7 +246,7 @@ namespace AdvisorMobile
             this.IsPresented = true;
         }
 
-        private void Select_DocMenuItem(MenuItem docMenuItem)
+        private void SelectDocMenuItem(MenuItem docMenuItem)
         {
             this.menu.listView.ItemSelected += this.ListView_ItemSelected;
             this.menu.listView.SelectedItem = docMenuItem;
@@ -303,7 +303,7 @@ namespace AdvisorMobile
 
                                     mobileData.MenuItems.Add(item);
 
-                                    item.PropertyChanged += mobileData.UpdateNotifcationCount;
+                                    item.PropertyChanged += mobileData.UpdateNotificationCount;
 
                                     this.SetTargetTypeOfNativePage(item);
 
@@ -325,7 +325,7 @@ namespace AdvisorMobile
 
                                 if (App.Url.ToLower().Contains("documents.aspx"))
                                 {
-                                    this.Select_DocMenuItem(docMenuItem);
+                                    this.SelectDocMenuItem(docMenuItem);
                                 }
                             }
                         }
@@ -386,7 +386,7 @@ namespace AdvisorMobile
                     break;
                 case MobilePageType.Documents:
                     menuItem.TargetType = typeof(DocumentsPage);
-                    mobileData.UpdateNotifcationCount(menuItem, new System.ComponentModel.PropertyChangedEventArgs("Count"));
+                    mobileData.UpdateNotificationCount(menuItem, new System.ComponentModel.PropertyChangedEventArgs("Count"));
                     break;
             }
         }
@@ -414,9 +414,9 @@ namespace AdvisorMobile
                     }
                     else
                     {
-                        var dex = clientAnnouncementIds.IndexOf(clientAnnouncementIds.Where(X =>
-                                                               X == Convert.ToString(announcement.Id)).FirstOrDefault());
-                        clientAnnouncementIds.RemoveAt(dex);
+                        var index = clientAnnouncementIds.IndexOf(clientAnnouncementIds.Where(id =>
+                                                               id == Convert.ToString(announcement.Id)).FirstOrDefault());
+                        clientAnnouncementIds.RemoveAt(index);
                     }
 
                     announcement.Type = "client";
@@ -442,9 +442,9 @@ namespace AdvisorMobile
                     }
                     else
                     {
-                        var dex = systemAnnouncementIds.IndexOf(systemAnnouncementIds.Where(X =>
-                                                               X == Convert.ToString(announcement.Id)).FirstOrDefault());
-                        systemAnnouncementIds.RemoveAt(dex);
+                        var index = systemAnnouncementIds.IndexOf(systemAnnouncementIds.Where(id =>
+                                                               id == Convert.ToString(announcement.Id)).FirstOrDefault());
+                        systemAnnouncementIds.RemoveAt(index);
                     }
 
                     announcement.Type = "system";

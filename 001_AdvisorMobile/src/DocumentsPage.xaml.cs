@@ -75,7 +75,7 @@ namespace AdvisorMobile
 			//Remove Back Button Title
 			NavigationPage.SetBackButtonTitle(this, "");
 
-			//Iniitalize Search Request
+			//Initialize Search Request
 			searchRequest = new DocumentSectionSearch();
 			// Default sort is newest first; this constructor path must set it because GetDocuments
 			// splits it without a null check.
@@ -119,11 +119,11 @@ namespace AdvisorMobile
 
 		private void SearchRequest_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
-			var sender_ = sender as DocumentSectionSearch;
+			var request = sender as DocumentSectionSearch;
 
 			// A null sort value is skipped here, because GetDocuments splits the sort value and
 			// would throw on null.
-			if (e.PropertyName == "SearchText" || (e.PropertyName == "SortColumnDirection" && sender_.SortColumnDirection != null))
+			if (e.PropertyName == "SearchText" || (e.PropertyName == "SortColumnDirection" && request.SortColumnDirection != null))
 			{
 				GetDocuments();
 			}
@@ -172,7 +172,7 @@ namespace AdvisorMobile
 			layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(6, GridUnitType.Star) });
 			layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 			layout.BackgroundColor = Color.WhiteSmoke;
-			SearchBar searchBar_ = new SearchBar
+			SearchBar searchBar = new SearchBar
 			{
 				WidthRequest = 160,
 				HeightRequest = 40,
@@ -181,10 +181,10 @@ namespace AdvisorMobile
 				Margin = new Thickness(8, 10, 8, 10),
 			};
 
-			searchBar_.TextChanged += SearchBar_TextChanged;
-			searchBar_.SetBinding(SearchBar.TextProperty, "SearchText");
-			searchBar_.BindingContext = searchRequest;
-			searchBar_.TextColor = Color.Black;
+			searchBar.TextChanged += SearchBar_TextChanged;
+			searchBar.SetBinding(SearchBar.TextProperty, "SearchText");
+			searchBar.BindingContext = searchRequest;
+			searchBar.TextColor = Color.Black;
 
 			Label sort = new Label();
 			sort.SetBinding(Label.TextProperty, "SortIcon");
@@ -198,7 +198,7 @@ namespace AdvisorMobile
 			tapGestureRecognizer.Tapped += TappedGestureRecognizer_Tapped;
 			sort.GestureRecognizers.Add(tapGestureRecognizer);
 
-			layout.Children.Add(searchBar_, 0, 0);
+			layout.Children.Add(searchBar, 0, 0);
 			layout.Children.Add(sort, 1, 0);
 
 			return layout;
@@ -252,7 +252,7 @@ namespace AdvisorMobile
 				var parent = this.Parent as CustomNavigationPage;
 				// The usable screen height is sent so the preview can size itself to the visible
 				// area.
-				var documentViewerPage = new WebContentPage(string.Format("/DocumentPreview.aspx?Id={0}&Height={1}", selectedDocument.ItemId.ToString(), parent.UsableScreenHeight));
+				var documentViewerPage = new WebContentPage(string.Format("/DocumentPreview.aspx?Id={0}&Height={1}", selectedDocument.ItemId, parent.UsableScreenHeight));
 				documentViewerPage.Title = selectedDocument.Title;
 				App.lastActiveTime = DateTime.Now;
 				Navigation.PushAsync(documentViewerPage);
@@ -321,20 +321,20 @@ namespace AdvisorMobile
 						httpClient.DefaultRequestHeaders.Add("Authorization", App.AuthorizationToken);
 
 						////Filter Labels.
-						string LabelIds = "";
-						string OperatorClause = "";
+						string labelIds = "";
+						string operatorClause = "";
 
 						// Label filters are appended as repeated labelIds parameters, joined by
 						// "All" or "Any" depending on the filter screen choice.
 						if (App.FilterSettings != null && App.FilterSettings.DocumentLabel.Count > 0)
 						{
-							OperatorClause = "&LabelFilterOperator=" + (App.FilterSettings.AllButtonClicked == true ? "All" : "Any");
+							operatorClause = "&LabelFilterOperator=" + (App.FilterSettings.AllButtonClicked == true ? "All" : "Any");
 
 							foreach (var label in App.FilterSettings.DocumentLabel)
 							{
 								if (App.FilterSettings != null)
 								{
-									LabelIds += "&labelIds=" + label.LabelId;
+									labelIds += "&labelIds=" + label.LabelId;
 								}
 							}
 						}
@@ -342,7 +342,7 @@ namespace AdvisorMobile
 
 						var sortColumn = "";
 						var sortDirection = "";
-						var sortStatements = searchRequest.SortColumnDirection.ToString().Split(new char[] { ',' });
+						var sortStatements = searchRequest.SortColumnDirection.Split(new char[] { ',' });
 						sortColumn = sortStatements[0];
 
 						if (sortStatements.Length > 1)
@@ -356,7 +356,7 @@ namespace AdvisorMobile
 						// bar; null is sent as empty.
 						var searchText = Uri.EscapeDataString(searchRequest.SearchText ?? "");
 
-						using (var response = await httpClient.GetAsync(App.Settings.MobileUri(string.Format("/api/Documents/GetMobileDocumentsSectionData?FolderId={0}&SearchText={1}&SortColumn={2}&SortDirection={3}{4}{5}", searchRequest.FolderId.ToString(), searchText, sortColumn, sortDirection, LabelIds, OperatorClause))))
+						using (var response = await httpClient.GetAsync(App.Settings.MobileUri(string.Format("/api/Documents/GetMobileDocumentsSectionData?FolderId={0}&SearchText={1}&SortColumn={2}&SortDirection={3}{4}{5}", searchRequest.FolderId, searchText, sortColumn, sortDirection, labelIds, operatorClause))))
 						{
 							if (response.IsSuccessStatusCode)
 							{
@@ -447,14 +447,14 @@ namespace AdvisorMobile
 					canNavigate = false;
 
 					//add filter screen
-					pageTo();
+					OpenFilterScreen();
 				}
-			}) { };
+			});
 			ToolbarItems.Add(item);
 			ToolBarItemAdded = true;
 		}
 
-		private async void pageTo()
+		private async void OpenFilterScreen()
 		{
 			//add filter screen
 			filterDocuments = new FilterDocumentVault(this.documentLabels.LabelList);

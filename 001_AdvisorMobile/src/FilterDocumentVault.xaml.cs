@@ -348,7 +348,6 @@ namespace AdvisorMobile
             {
                 await Navigation.PopModalAsync(false);
             }
-            var rootPage = new MasterDetailPage();
             // This assumes MainPage is a MasterDetailPage. Any other root throws
             // InvalidCastException here.
             foreach (var page in ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.NavigationStack)
@@ -372,7 +371,6 @@ namespace AdvisorMobile
             {
                 await Navigation.PopModalAsync(false);
             }
-            var rootPage = new MasterDetailPage();
             foreach (var page in ((MasterDetailPage)Application.Current.MainPage).Detail.Navigation.NavigationStack)
             {
                 if (page is DocumentsPage)

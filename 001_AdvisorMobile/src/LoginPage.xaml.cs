@@ -12,7 +12,7 @@ namespace AdvisorMobile
 		public LoginPage ()
 		{
 		}
-		public LoginPage (Boolean Logout)
+		public LoginPage (Boolean logout)
 		{
 			InitializeComponent ();
 			// In "standard" mode every login or sign-out page starts with the portal code cleared
@@ -21,7 +21,7 @@ namespace AdvisorMobile
 				App.Settings.PortalCode = "";
 				App.PortalCode = "";
 			}
-			if (Logout) {
+			if (logout) {
 				webview = new CustomWebView ("/Signout.aspx");
 			}
 			else {

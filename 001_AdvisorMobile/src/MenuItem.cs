@@ -157,14 +157,14 @@ namespace AdvisorMobile
 		/// <summary>
 		/// Subtracts from the capped reading, e.g. 150 stored minus 60 leaves 39, not 90.
 		/// </summary>
-		public void DecrementNotificationCountBy(int obj) {
-			Count -= obj;
+		public void DecrementNotificationCountBy(int amount) {
+			Count -= amount;
 		}
 		/// <summary>
 		/// Replaces the count outright rather than adjusting it.
 		/// </summary>
-		public void RefreshNotificationCount(int obj) {
-			Count = obj;
+		public void RefreshNotificationCount(int newCount) {
+			Count = newCount;
 		}
 	
 	}

@@ -109,7 +109,7 @@ namespace AdvisorMobile
 		/// Used as a PropertyChanged handler on menu items; only Count changes trigger a recount.
 		/// MenuItems must be set first.
 		/// </summary>
-		public void UpdateNotifcationCount(object sender, PropertyChangedEventArgs e)
+		public void UpdateNotificationCount(object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName == "Count")
 			{

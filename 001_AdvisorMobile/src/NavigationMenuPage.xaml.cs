@@ -23,9 +23,6 @@ namespace AdvisorMobile
 
             var layout = new StackLayout();
             listView = new ListView();
-            menuItems = new ObservableCollection<MenuItem>();
-            usernameMenuItem = new UsernameMenuItem();
-            mobileData = new MobileData();
 
             listView.SeparatorVisibility = SeparatorVisibility.None;
             listView.BackgroundColor = Color.Transparent;
@@ -64,13 +61,13 @@ namespace AdvisorMobile
                 // This is the slot just after the parent, located by Title, so titles are treated
                 // as unique. Inserting every child at this same slot places them in reverse of
                 // ChildMenuItems order.
-                var menuItemTappedIndex = menuItems.IndexOf(menuItems.Where(X => X.Title == menuItemTapped.Title).FirstOrDefault()) + 1;
+                var menuItemTappedIndex = menuItems.IndexOf(menuItems.Where(item => item.Title == menuItemTapped.Title).FirstOrDefault()) + 1;
 
                 foreach (var menuItem in menuItemTapped.ChildMenuItems)
                 {
                     // Each child is toggled by whether it is already in the list: present means
                     // collapse, absent means expand.
-                    var indexOfMenuItem = menuItems.IndexOf(menuItems.Where(X => X.Title == menuItem.Title).FirstOrDefault());
+                    var indexOfMenuItem = menuItems.IndexOf(menuItems.Where(item => item.Title == menuItem.Title).FirstOrDefault());
                     if (indexOfMenuItem != -1)
                     {
                         menuItems.RemoveAt(indexOfMenuItem);
@@ -107,7 +104,7 @@ namespace AdvisorMobile
             menuItemTapped.CurrentBackgroundColor = menuItemTapped.SelectedBackgroundColor;
             menuItemTapped.CurrentTextColor = menuItemTapped.SelectedTextColor;
             // The index is taken after all inserts and removals, so it matches the final list.
-            previousMenuItemTappedIndex = menuItems.IndexOf(menuItems.Where(X => X.Title == menuItemTapped.Title).FirstOrDefault());
+            previousMenuItemTappedIndex = menuItems.IndexOf(menuItems.Where(item => item.Title == menuItemTapped.Title).FirstOrDefault());
 
             // Opening announcements clears its unread badge.
             if(menuItemTapped.HasCount && menuItemTapped.MobilePageTypeId == MobilePageType.Announcements)
@@ -146,7 +143,7 @@ namespace AdvisorMobile
             dateLabel.SetBinding(Label.TextColorProperty, "CurrentTextColor");
             dateLabel.BindingContext = usernameMenuItem;
 
-            var helpboxView = new BoxView
+            var separator = new BoxView
             {
                 Color = Color.White,
                 HeightRequest = 0.5
@@ -161,7 +158,7 @@ namespace AdvisorMobile
             mainLayout.BindingContext = usernameMenuItem;
 
             mainLayout.Children.Add(layout);
-            mainLayout.Children.Add(helpboxView);
+            mainLayout.Children.Add(separator);
 
             return mainLayout;
         }

@@ -148,7 +148,7 @@ namespace AdvisorMobile.Tests
         public void MenuTotalAddsEachItemsCappedCount()
         {
             var data = new MobileData { MenuItems = new ObservableCollection<MenuItem> { new MenuItem { Count = 150 }, new MenuItem { Count = 3 } } };
-            data.MenuItems[0].PropertyChanged += data.UpdateNotifcationCount;
+            data.MenuItems[0].PropertyChanged += data.UpdateNotificationCount;
             data.MenuItems[0].DecrementNotificationCountBy(60);
             Assert.Equal(39, data.MenuItems[0].Count);
             Assert.Equal(42, data.NotificationCount);

@@ -130,7 +130,7 @@ namespace AdvisorMobile.Classes
         {
             string sortColumnDirection = "";
             string sortOrder = "";
-            string[] sortColumnDirectionVar = SortColumnDirection.ToString ().Split (',');
+            string[] sortColumnDirectionVar = SortColumnDirection.Split (',');
             sortColumnDirection = sortColumnDirectionVar [0];
             if (sortColumnDirectionVar.Length > 1) {
                 sortOrder = sortColumnDirectionVar [1];

@@ -106,18 +106,18 @@ namespace AdvisorMobile.Classes
         /// </summary>
         void TappedGestureRecognizer_Tapped (object sender, EventArgs e)
         {
-            var MyItem = BindingContext as DocumentItem;
+            var item = BindingContext as DocumentItem;
 
             // Assumes the cell sits exactly three parents below a DocumentsPage. If the nesting
-            // changes, MyPage becomes null and the calls below throw.
-            var MyPage = (Parent.Parent.Parent) as DocumentsPage;
-            if (MyItem.ItemType == "Document")
+            // changes, page becomes null and the calls below throw.
+            var page = Parent.Parent.Parent as DocumentsPage;
+            if (item.ItemType == "Document")
             {
-                MyPage.PushDocumentInfoPage(MyItem.Title, MyItem.ItemDetails);
+                page.PushDocumentInfoPage(item.Title, item.ItemDetails);
                 return;
             }
 
-            MyPage.PushDocumentsPage (MyItem.ItemId, MyItem.Title);
+            page.PushDocumentsPage (item.ItemId, item.Title);
         }
     }
 }
