@@ -48,7 +48,7 @@ namespace AdvisorMobile.Droid
             // and bottom 5: (100-40)/2 + 40 - 5 = 65, so the glyph spans 30 to 70.
             float y = (this.Bounds.Height() - r.Height()) / 2f + r.Height() - r.Bottom;
             // Centre alignment on the paint makes x the glyph's horizontal middle.
-            float x = (float)this.Bounds.Width() / 2f;
+            float x = this.Bounds.Width() / 2f;
             // A positive offset moves the icon right and up by the same amount.
             canvas.DrawText(icon, x + this.offset, y - this.offset, this.paint);
         }

@@ -54,7 +54,7 @@ namespace AdvisorMobile.Droid
             }
             LoadApplication(new App());
 
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.SetStatusBarColor(Android.Graphics.Color.White);
                 int flags = (int)Window.DecorView.SystemUiVisibility;
@@ -73,26 +73,26 @@ namespace AdvisorMobile.Droid
                 App.ScreenWidth = (int)(Math.Min(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels) / Resources.DisplayMetrics.Density);
             }
             int resourceId = Resources.GetIdentifier("status_bar_height", "dimen", "android");
-            int Statusheight = 0;
+            int statusBarHeight = 0;
             // Height in dp uses the short side on tablets and the long side on phones, as the width
             // does, since the display may not have turned to the orientation lock yet.
-            int Realscreenheight = (int)((IsTablet(this) ? Math.Min(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels) : Math.Max(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels)) / Resources.DisplayMetrics.Density);
+            int realScreenHeight = (int)((IsTablet(this) ? Math.Min(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels) : Math.Max(Resources.DisplayMetrics.WidthPixels, Resources.DisplayMetrics.HeightPixels)) / Resources.DisplayMetrics.Density);
             if (resourceId > 0)
             {
-                Statusheight = (int)(Resources.GetDimensionPixelSize(resourceId) / Resources.DisplayMetrics.Density);
+                statusBarHeight = (int)(Resources.GetDimensionPixelSize(resourceId) / Resources.DisplayMetrics.Density);
             }
             int id = Resources.GetIdentifier("navigation_bar_height", "dimen", "android");
 
-            int navheight = 0;
+            int navigationBarHeight = 0;
             if (id > 0)
             {
-                navheight = (int)(Resources.GetDimensionPixelSize(id) / Resources.DisplayMetrics.Density);
+                navigationBarHeight = (int)(Resources.GetDimensionPixelSize(id) / Resources.DisplayMetrics.Density);
             }
             int resId = Resources.GetIdentifier("config_showNavigationBar", "bool", "android");
-            bool hasSoftware = true;
+            bool hasSoftwareNavigationBar = true;
             if (resId > 0)
             {
-                hasSoftware = Resources.GetBoolean(resId);
+                hasSoftwareNavigationBar = Resources.GetBoolean(resId);
             }
             var styledAttributes = Theme.ObtainStyledAttributes(new int[]
                {
@@ -101,11 +101,11 @@ namespace AdvisorMobile.Droid
 
             // The dimension comes back in pixels and is converted to dp; if the attribute is
             // missing, the default of 0 makes it contribute nothing.
-            int Actionbarheight = (int)(styledAttributes.GetDimension(0, 0) / Resources.DisplayMetrics.Density);
+            int actionBarHeight = (int)(styledAttributes.GetDimension(0, 0) / Resources.DisplayMetrics.Density);
             styledAttributes.Recycle();
             // Usable height in dp is the full height minus the status bar and action bar; the
             // navigation bar height and the software-bar flag are read but not subtracted.
-            App.ScreenHeight = Realscreenheight - (Statusheight + Actionbarheight);
+            App.ScreenHeight = realScreenHeight - (statusBarHeight + actionBarHeight);
             // A null manager falls through to the permission branch, so only hardware that is
             // present but reports no sensor disables fingerprint here.
             var fingerprintManager = (Android.Hardware.Fingerprints.FingerprintManager)GetSystemService(FingerprintService);
@@ -379,22 +379,18 @@ namespace AdvisorMobile.Droid
             }
 
 
-            AView v = view;
-
-
-
             // Posted to the handler because the item's text and children are set only after
             // inflation finishes; reading them here would see empty values.
             new Handler().Post(() =>
             {
                 try
                 {
-                    if (v is LinearLayout)
+                    if (view is LinearLayout)
                     {
-                        var l = (LinearLayout)v;
-                        for (int i = 0; i < l.ChildCount; i++)
+                        var layout = (LinearLayout)view;
+                        for (int i = 0; i < layout.ChildCount; i++)
                         {
-                            var button = l.GetChildAt(i) as Android.Widget.Button;
+                            var button = layout.GetChildAt(i) as Android.Widget.Button;
                             if (button != null)
                             {
                                 var s = button.Text;
@@ -405,9 +401,9 @@ namespace AdvisorMobile.Droid
                             }
                         }
                     }
-                    else if (v is TextView)
+                    else if (view is TextView)
                     {
-                        var textView = (TextView)v;
+                        var textView = (TextView)view;
                         var textSize = textView.TextSize;
                         var actionBar = this.FindViewById<Toolbar>(Resource.Id.toolbar);
 

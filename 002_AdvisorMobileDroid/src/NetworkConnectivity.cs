@@ -25,9 +25,9 @@ namespace AdvisorMobile.Droid
             // Without a callback, broadcasts are ignored.
             if (mNetworkLostCallback != null)
             {
-                ConnectivityManager cm = (ConnectivityManager)
+                ConnectivityManager connectivityManager = (ConnectivityManager)
                         context.GetSystemService(Context.ConnectivityService);
-                NetworkInfo netInfo = cm.ActiveNetworkInfo;
+                NetworkInfo netInfo = connectivityManager.ActiveNetworkInfo;
                 // A connecting network counts as connected, so a regain can be reported before
                 // traffic flows.
                 bool connected = netInfo != null && netInfo.IsConnectedOrConnecting;

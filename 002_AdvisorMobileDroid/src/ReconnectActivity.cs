@@ -34,10 +34,10 @@ namespace AdvisorMobile.Droid
             mReceiver = new NetworkConnectivity();
             mReceiver.SetNetworkLostCallback(this);
 
-            IntentFilter mIntentFilter = new IntentFilter();
-            mIntentFilter.AddAction("android.net.conn.CONNECTIVITY_CHANGE");
+            IntentFilter intentFilter = new IntentFilter();
+            intentFilter.AddAction("android.net.conn.CONNECTIVITY_CHANGE");
 
-            RegisterReceiver(mReceiver, mIntentFilter);
+            RegisterReceiver(mReceiver, intentFilter);
         }
 
         public void DetermineIsTablet()

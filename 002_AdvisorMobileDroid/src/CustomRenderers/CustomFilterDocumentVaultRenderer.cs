@@ -19,27 +19,27 @@ namespace AdvisorMobile.Droid.CustomRenderers
 
             // Both views are looked up in the activity layout, not in this page, on every property
             // change.
-            TextView btnFilter = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.tv_apply_btn) as TextView;
-            TextView btnFilterLabel = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.tv_back_btn) as TextView;
+            TextView applyButton = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.tv_apply_btn) as TextView;
+            TextView backButton = ((Android.App.Activity)this.Context).FindViewById(Resource.Id.tv_back_btn) as TextView;
 
-            // Only btnFilter is null-checked; btnFilterLabel is used as if it exists whenever
-            // btnFilter does.
-            if (btnFilter != null)
+            // Only applyButton is null-checked; backButton is used as if it exists whenever
+            // applyButton does.
+            if (applyButton != null)
             {
                 // Any document label in the filter settings turns the button into "Clear"; no
                 // settings or an empty list turn it into "Back" and disable it.
                 if (App.FilterSettings != null && App.FilterSettings.DocumentLabel.Count > 0)
                 {
-                    btnFilter.Enabled = true;
+                    applyButton.Enabled = true;
                     // Copies the label's colour state list so the enabled button matches the
                     // label.
-                    btnFilter.SetTextColor(btnFilterLabel.TextColors);
-                    btnFilterLabel.Text = "Clear";
+                    applyButton.SetTextColor(backButton.TextColors);
+                    backButton.Text = "Clear";
                 }
                 else
                 {
-                    btnFilter.Enabled = false;
-                    btnFilterLabel.Text = "Back";
+                    applyButton.Enabled = false;
+                    backButton.Text = "Back";
                 }
             }
         }

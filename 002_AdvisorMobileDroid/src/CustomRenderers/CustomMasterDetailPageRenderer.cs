@@ -141,7 +141,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
             // The old element's detail page no longer reports to this renderer.
             if (oldElement != null && detailPage != null)
             {
-                oldElement.PropertyChanged -= MDPage_PropertyChanged;
+                oldElement.PropertyChanged -= MasterDetailPage_PropertyChanged;
                 detailPage.PropertyChanged -= DetailPage_PropertyChanged;
                 detailPage = null;
             }
@@ -150,16 +150,16 @@ namespace AdvisorMobile.Droid.CustomRenderers
             // new detail page.
             if (newElement.Navigation.NavigationStack.Count <= 1)
             {
-                MasterDetailPage MDPage = newElement as MasterDetailPage;
+                MasterDetailPage masterDetailPage = newElement as MasterDetailPage;
 
-                detailPage = MDPage.Detail;
+                detailPage = masterDetailPage.Detail;
 
                 detailPage.PropertyChanged += DetailPage_PropertyChanged;
-                MDPage.PropertyChanged += MDPage_PropertyChanged;
+                masterDetailPage.PropertyChanged += MasterDetailPage_PropertyChanged;
             }    
         }
 
-        void MDPage_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void MasterDetailPage_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Detail")
             {
@@ -173,7 +173,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
         {
             if (disposing && detailPage != null)
             {
-                Element.PropertyChanged -= MDPage_PropertyChanged;
+                Element.PropertyChanged -= MasterDetailPage_PropertyChanged;
                 detailPage.PropertyChanged -= DetailPage_PropertyChanged;
                 detailPage = null;
             }
@@ -182,22 +182,22 @@ namespace AdvisorMobile.Droid.CustomRenderers
 
         void DetailPage_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var detailsPage = sender as CustomNavigationPage;
+            var navigationPage = sender as CustomNavigationPage;
 
-            if (detailsPage != null)
+            if (navigationPage != null)
             {
                 // Updated on every detail property change, before the property name is checked.
-                hamburgerMenuColor = detailsPage.BarTextColor.ToAndroid();
+                hamburgerMenuColor = navigationPage.BarTextColor.ToAndroid();
 
                 if (e.PropertyName == "NotificationCount")
                 {
                     // Only stored; the badge appears on the next layout pass, when SetMenuButton
                     // runs.
-                    detailPageNotificationCount = detailsPage.NotificationCount;
+                    detailPageNotificationCount = navigationPage.NotificationCount;
                 }
                 else if (e.PropertyName == "BarBackgroundColor")
                 {
-                    SetStatusBarColor(detailsPage.BarBackgroundColor.ToAndroid());
+                    SetStatusBarColor(navigationPage.BarBackgroundColor.ToAndroid());
                 }
             }
         }

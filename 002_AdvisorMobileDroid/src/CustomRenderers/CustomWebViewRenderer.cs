@@ -26,11 +26,11 @@ namespace AdvisorMobile.Droid.CustomRenderers
     public class CustomWebViewRenderer : ViewRenderer<AdvisorMobile.Views.CustomWebView, Android.Webkit.WebView>
     {
         public static Android.Webkit.WebView webView;
-        private static CustomWebViewRenderer cm;
+        private static CustomWebViewRenderer webViewRenderer;
         private const string javaScriptViewAsClientFunction = "function invokeViewAsClientAction(landingPage){jsBridge.viewAsClient(landingPage);}";
-        private static readonly string javaScriptFunction1 = "function invokeRememberMeEnrollAction(){jsBridge.rememberMeAction(''); }" +
+        private static readonly string javaScriptEnrollFunctions = "function invokeRememberMeEnrollAction(){jsBridge.rememberMeAction(''); }" +
                                         " function invokeTouchIdEnrollAction(){jsBridge.touchIdEnroll(''); } ";
-        private static readonly string javaScriptFunction = "jsBridge.touchIdCheck('');" +
+        private static readonly string javaScriptLoginFunctions = "jsBridge.touchIdCheck('');" +
                                         "if($('#hdToken') && $('#hdToken').val() &&  $('#hdToken').val()!=='' && $('#hdLandingUrl') && $('#hdLandingUrl').val() && $('#hdLandingUrl').val()!==''){ " +
                                                                             "jsBridge.loginSuccess(JSON.stringify({'url' : $('#hdLandingUrl').val(), 'authorizationToken' : $('#hdToken').val()}));" +
                                                                             "}else{" +
@@ -101,8 +101,8 @@ namespace AdvisorMobile.Droid.CustomRenderers
             {
                 jsBridge = new JSBridge(this);
                 Control.AddJavascriptInterface(jsBridge, "jsBridge");
-                Control.LoadUrl((App.Settings.MobileUri(Element.Uri)));
-                InjectJavascript(javaScriptFunction1);
+                Control.LoadUrl(App.Settings.MobileUri(Element.Uri));
+                InjectJavascript(javaScriptEnrollFunctions);
             }
         }
         public static void clearCookies()
@@ -128,9 +128,9 @@ namespace AdvisorMobile.Droid.CustomRenderers
         internal class AdvisorMobileWebViewClient : WebViewClient
         {
             private bool isLoginPage = false;
-            public AdvisorMobileWebViewClient(CustomWebViewRenderer customvr)
+            public AdvisorMobileWebViewClient(CustomWebViewRenderer renderer)
             {
-                cm = customvr;
+                webViewRenderer = renderer;
             }
 
             public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, string url)
@@ -204,8 +204,8 @@ namespace AdvisorMobile.Droid.CustomRenderers
                     String[] passedCookies = cookies.Split(';');
                     for (int i = 0; i < passedCookies.Length; i++)
                     {
-                        String[] indx = passedCookies[i].Split(new char[] { '=' }, 2);
-                        KeyValuePair<string, string> reqCookie = new KeyValuePair<string, string>(indx[0], indx.Length > 1 ? indx[1] : "");
+                        String[] cookieParts = passedCookies[i].Split(new char[] { '=' }, 2);
+                        KeyValuePair<string, string> reqCookie = new KeyValuePair<string, string>(cookieParts[0], cookieParts.Length > 1 ? cookieParts[1] : "");
                         if (passedCookies[i].Contains("ASP"))
                         {
                             if (!App.cookies.Contains(reqCookie))
@@ -258,7 +258,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
                 }
                 else
                 {
-                    view.LoadUrl(string.Format("javascript: {0}", CustomWebViewRenderer.javaScriptFunction));
+                    view.LoadUrl(string.Format("javascript: {0}", CustomWebViewRenderer.javaScriptLoginFunctions));
                 }
 
                 if (!isLoginPage)
@@ -278,7 +278,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
                 else
                 {
                     isLoginPage = false;
-                    view.LoadUrl(string.Format("javascript: {0}", CustomWebViewRenderer.javaScriptFunction1));
+                    view.LoadUrl(string.Format("javascript: {0}", CustomWebViewRenderer.javaScriptEnrollFunctions));
                 }
             }
         }
@@ -298,14 +298,14 @@ namespace AdvisorMobile.Droid.CustomRenderers
             {
                 fingerprintManager = (FingerprintManager)CustomWebViewRenderer.webView.Context.GetSystemService(Context.FingerprintService);
                 customWebViewRenderer = new WeakReference<CustomWebViewRenderer>(renderer);
-                fm.Cancelable = false;
+                fingerprintDialog.Cancelable = false;
             }
-            FingerprintAuthenticationDialogFragment fm = new FingerprintAuthenticationDialogFragment();
+            FingerprintAuthenticationDialogFragment fingerprintDialog = new FingerprintAuthenticationDialogFragment();
             Android.App.FragmentManager fragmentManager = MainActivity.activity.FragmentManager;
             String url = "";
             public void OnDismissDialog(string message)
             {
-                Check_changeFingerPrintEvent(message);
+                CheckFingerPrintResult(message);
             }
             public bool LoginSuccess
             {
@@ -365,7 +365,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
                         {
                             portalCode = jsonObject["portalCode"].ToString();
                         }
-                        if (userName.ToLower() != App.Settings.Username.ToString().ToLower() || portalCode.ToLower() != App.Settings.PortalCode.ToLower())
+                        if (userName.ToLower() != App.Settings.Username.ToLower() || portalCode.ToLower() != App.Settings.PortalCode.ToLower())
                         {
                             AlertBoxDisplayOK(AndroidStrings.signIn, AndroidStrings.unauthorizedNewUser);
                             return;
@@ -392,7 +392,7 @@ namespace AdvisorMobile.Droid.CustomRenderers
             /// Checking the fingerprint status
             /// </summary>
             /// <param name="fingerPrintStatus"></param>
-            private void Check_changeFingerPrintEvent(string fingerPrintStatus)
+            private void CheckFingerPrintResult(string fingerPrintStatus)
             {
                 if (fingerPrintStatus == "Success")
                 {
@@ -406,9 +406,9 @@ namespace AdvisorMobile.Droid.CustomRenderers
                     AccountStoreHelper accountStoreHelper = new AccountStoreHelper();
                     if (isEnabled != true)
                     {
-                        ISharedPreferencesEditor ed = sharedPrefs.Edit();
-                        ed.PutBoolean("loginTouchIdEnabled", true);
-                        ed.Apply();
+                        ISharedPreferencesEditor editor = sharedPrefs.Edit();
+                        editor.PutBoolean("loginTouchIdEnabled", true);
+                        editor.Apply();
                         accountStoreHelper.SaveCredentials(App.Settings.Username, App.Settings.Password);
                     }
                     else
@@ -835,15 +835,15 @@ namespace AdvisorMobile.Droid.CustomRenderers
             }
             private void CreateFingerprint(string message)
             {
-                if (fm.Dialog != null)
+                if (fingerprintDialog.Dialog != null)
                 {
-                    fm.Dialog.Show();
+                    fingerprintDialog.Dialog.Show();
                 }
                 else
                 {
                     if (!MainActivity.isPaused)
                     {
-                        fm.Show(fragmentManager, "dialog");
+                        fingerprintDialog.Show(fragmentManager, "dialog");
                     }
                 }
                 
