@@ -65,7 +65,8 @@ while ((line = Console.ReadLine()) != null)
 
 static Screen Show()
 {
-    Phone.Settle();
+    // Long enough for the sign-in page's delayed post to start.
+    Phone.Settle(1200);
     var screen = Screen.Read();
     Console.WriteLine(screen.Text);
     return screen;

@@ -365,9 +365,9 @@ class Portal
           $('#touchIdCheckbox').change(function () { call(this.checked ? 'invokeTouchIdEnrollAction' : 'invokeTouchIdUnenrollAction'); });
           $('#UserLogin_LoginButton').click(function () {
             call('invokeLoginClickAction', JSON.stringify({ username: $('#UserLogin_UserName').val(), portalCode: $('#PortalCode').val() }));
-            // The form posts a moment later: the app reads the fields when told, and a web view
-            // runs no script in a page whose post is under way.
-            setTimeout(function () { $('#loginForm').submit(); }, 250);
+            // The form posts a second later: the app reads the fields when told, and a web view
+            // runs no script in a page whose post is under way; a slow first start needs the time.
+            setTimeout(function () { $('#loginForm').submit(); }, 1000);
           });
         </script>
         """;
